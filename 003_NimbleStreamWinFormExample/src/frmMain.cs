@@ -167,10 +167,13 @@ namespace NimbleStreamWinFormExample
                 _client.LastQuoteShortResult -= client_LastQuoteShortResult;
                 _client.LastQuoteShortWithCloseResult -= client_LastQuoteShortWithCloseResult;
 
+                _client.InstrumentTypesResult -= client_InstrumentTypesResult;
                 _client.ProductsResult -= client_ProductsResult;
                 _client.StrikePricesResult -= client_StrikePricesResult;
                 _client.ExpiryDatesResult -= client_ExpiryDatesResult;
                 _client.LastQuoteOptionGreeksChainResult -= client_LastQuoteOptionGreeksChainResult;
+                _client.SnapshotResult -= client_SnapshotResult;
+                _client.ExchangeSnapshotResult -= client_ExchangeSnapshotResult;
             }
 
             // The old client is replaced here and never reused. Every later request goes through
@@ -218,11 +221,14 @@ namespace NimbleStreamWinFormExample
             _client.LastQuoteShortResult += client_LastQuoteShortResult;
             _client.LastQuoteShortWithCloseResult += client_LastQuoteShortWithCloseResult;
 
+            _client.InstrumentTypesResult += client_InstrumentTypesResult;
             _client.ProductsResult += client_ProductsResult;
             _client.StrikePricesResult += client_StrikePricesResult;
             _client.ExpiryDatesResult += client_ExpiryDatesResult;
 
             _client.LastQuoteOptionGreeksChainResult += client_LastQuoteOptionGreeksChainResult;
+            _client.SnapshotResult += client_SnapshotResult;
+            _client.ExchangeSnapshotResult += client_ExchangeSnapshotResult;
         }
 
         /// <summary>
@@ -330,6 +336,57 @@ namespace NimbleStreamWinFormExample
             {
                 count++;
                 ss += string.Format("\t{0}\t\t\r\n", p.Value);
+            }
+            UpdateLog(ss, false);
+        }
+
+        /// <summary>
+        /// Prints every instrument type uncapped, one per line, like the product handler.
+        /// </summary>
+        private void client_InstrumentTypesResult(object sender, DS_InstrumentTypesResult value)
+        {
+            UpdateLog("received InstrumentTypesResult", true);
+            UpdateLog("\tInstrumentType\t", false);
+            var ss = string.Empty;
+            foreach (var p in value.Result)
+                ss += string.Format("\t{0}\t\t\r\n", p.Value);
+            UpdateLog(ss, false);
+        }
+
+        /// <summary>
+        /// One candle a requested instrument, in the realtime snapshot handler's columns.
+        /// </summary>
+        private void client_SnapshotResult(object sender, DS_SnapshotResult value)
+        {
+            UpdateLog("received SnapshotResult", true);
+            UpdateLog("\tExch.\tInstr.\tLTT\tOpen\tHigh\tLow\tClose\tQty\tOp.In.", false);
+            var ss = string.Empty;
+            foreach (var v in value.Result)
+                ss += $"\t{v.Exchange}\t{v.InstrumentIdentifier}\t{v.LastTradeTime}\t{v.Open}\t{v.High}\t{v.Low}\t{v.Close}\t{v.TradedQty}\t{v.OpenInterest}\r\n";
+            UpdateLog(ss, false);
+        }
+
+        /// <summary>
+        /// Only the first group (the newest period) is printed, capped at _maxArray rows.
+        /// </summary>
+        private void client_ExchangeSnapshotResult(object sender, DS_ExchangeSnapshotResult value)
+        {
+            UpdateLog("received ExchangeSnapshotResult", true);
+            UpdateLog("\tExch.\tInstr.\tLTT\tOpen\tHigh\tLow\tClose\tQty\tOp.In.", false);
+            var group = value.Result.FirstOrDefault();
+            if (group == null)
+                return;
+            var ss = string.Empty;
+            var count = 0;
+            foreach (var v in group.Result)
+            {
+                count++;
+                if (count > _maxArray)
+                {
+                    ss += string.Format("\r\n...Reflected {0} elementd. Total count {1}...", _maxArray, group.Result.Count);
+                    break;
+                }
+                ss += $"\t{v.Exchange}\t{v.InstrumentIdentifier}\t{v.LastTradeTime}\t{v.Open}\t{v.High}\t{v.Low}\t{v.Close}\t{v.TradedQty}\t{v.OpenInterest}\r\n";
             }
             UpdateLog(ss, false);
         }

@@ -228,10 +228,10 @@ namespace NimbleStreamWinFormExample.FuncObjects
                     client.GetGainersLosers((String)paramtrs[0].Current, (int)paramtrs[1].Current, false);
                     break;
                 case FUN_GETHISTORYGREEKS:
-                    // Seven positional values are read: two strings, an Int32, two nullable dates,
-                    // a string and a Boolean.
+                    // Seven positional values in the builder's order: two strings, a Boolean, an
+                    // Int32, two nullable dates and a string.
                     client.GetHistoryGreeks((String)paramtrs[0].Current, (String)paramtrs[1].Current,
-                        (Int32)paramtrs[2].Current, (DateTime?)paramtrs[3].Current, (DateTime?)paramtrs[4].Current, (string)paramtrs[5].Current, (Boolean)paramtrs[6].Current);
+                        (Int32)paramtrs[3].Current, (DateTime?)paramtrs[4].Current, (DateTime?)paramtrs[5].Current, (string)paramtrs[6].Current, (Boolean)paramtrs[2].Current);
                     break;
 
             }
@@ -293,12 +293,11 @@ namespace NimbleStreamWinFormExample.FuncObjects
             // The default window is the last day: from is now minus one day, and to is now.
             var d = DateTime.Now;
             d = d.AddDays(-1);
-            // Day-first format, so day 5 of month 3 at 14:05:00 renders as "05-03-yyyy 14:05:00".
-            // This differs from the month-first format in FunGethistory, so whatever parses these
-            // defaults must use the matching pattern.
-            tf = d.ToString("dd-MM-yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+            // Month-first format, as in FunGethistory and as ctlParameter parses it, so day 5 of
+            // month 3 at 14:05:00 renders as "03-05-yyyy 14:05:00".
+            tf = d.ToString("MM-dd-yyyy HH:mm:ss", CultureInfo.InvariantCulture);
             d = DateTime.Now;
-            tt = d.ToString("dd-MM-yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+            tt = d.ToString("MM-dd-yyyy HH:mm:ss", CultureInfo.InvariantCulture);
 
             var res = new ApiFunction
             {
@@ -345,7 +344,7 @@ namespace NimbleStreamWinFormExample.FuncObjects
                 },
                 new Parameter()
                 {
-                    Name = "from (dd-MM-yyyy HH:mm:ss)",
+                    Name = "from (MM-dd-yyyy HH:mm:ss)",
                     Default = tf,
                     Description = "starting timestamp for called historical data",
                     Type = typeof(DateTime?),
@@ -353,7 +352,7 @@ namespace NimbleStreamWinFormExample.FuncObjects
                 },
                 new Parameter()
                 {
-                    Name = "to (dd-MM-yyyy HH:mm:ss)",
+                    Name = "to (MM-dd-yyyy HH:mm:ss)",
                     Default = tt,
                     Description = "ending timestamp for called historical data",
                     Type = typeof(DateTime?),
@@ -654,7 +653,7 @@ namespace NimbleStreamWinFormExample.FuncObjects
                     Name = "Token",
                     Default = "",
                     Description = "Period",
-                    Type = typeof(Int32),
+                    Type = typeof(String),
                     Optional = false
                 },
                 new Parameter()
@@ -725,7 +724,7 @@ namespace NimbleStreamWinFormExample.FuncObjects
                     Name = "strikePrice",
                     Default = "25000",
                     Description = "Period",
-                    Type = typeof(Double),
+                    Type = typeof(String),
                     Optional = false
                 }
             };
@@ -764,7 +763,7 @@ namespace NimbleStreamWinFormExample.FuncObjects
                     Name = "Tokens",
                     Default = "5",
                     Description = "Period",
-                    Type = typeof(Int32),
+                    Type = typeof(String),
                     Optional = false
                 }
             };
@@ -777,16 +776,81 @@ namespace NimbleStreamWinFormExample.FuncObjects
         }
 
         /// <summary>
-        /// Only a name is set, so ExtName, Description and Parameters keep whatever ApiFunction
-        /// gives them by default.
+        /// Describes GetExchangeSnapshot with the seven values ApplyFunction reads: exchange,
+        /// periodicity text, period (Int32), instrument types, two nullable dates and a user tag.
         /// </summary>
         private ApiFunction FunGetExchangeSnapshot()
         {
             var res = new ApiFunction
             {
-                Name = FUN_GETEXCHANGESNAPSHOT
+                Name = FUN_GETEXCHANGESNAPSHOT,
+                ExtName = "GetExchangeSnapshots(exchange, periodicity, period, instrumentType, from, to, userTag)",
             };
-           
+
+            var pars = new List<Parameter>
+            {
+                new Parameter()
+                {
+                    Name = "exchange",
+                    Default = "NFO",
+                    Description = "Name of supported exchange. To get list of supported exchanges you can use 'GetExchanges' function",
+                    Type = typeof(String),
+                    Optional = false
+                },
+                new Parameter()
+                {
+                    Name = "periodicity",
+                    Default = "Minute",
+                    Description = "[Minute]/[Hour]/[Day]",
+                    Type = typeof(String),
+                    Optional = false
+                },
+                new Parameter()
+                {
+                    Name = "period",
+                    Default = "1",
+                    Description = "Numerical value. Allowed for Minute: 1, 2, 5, 10, 15, 30, for Hour: 1",
+                    Type = typeof(Int32),
+                    Optional = false
+                },
+                new Parameter()
+                {
+                    Name = "instrumentType",
+                    Default = "FUTIDX",
+                    Description = "Values like OPTIDX, FUTIDX, FUTSTK, FUTCOM, separated by comma for several",
+                    Type = typeof(String),
+                    Optional = true
+                },
+                new Parameter()
+                {
+                    Name = "from (MM-dd-yyyy HH:mm:ss)",
+                    Default = "",
+                    Description = "starting timestamp, optional",
+                    Type = typeof(DateTime?),
+                    Optional = true
+                },
+                new Parameter()
+                {
+                    Name = "to (MM-dd-yyyy HH:mm:ss)",
+                    Default = "",
+                    Description = "ending timestamp, optional",
+                    Type = typeof(DateTime?),
+                    Optional = true
+                },
+                new Parameter()
+                {
+                    Name = "userTag",
+                    Default = "",
+                    Description = "Not required string value, can be used to idenify data received in callback",
+                    Type = typeof(String),
+                    Optional = true
+                }
+            };
+            res.Parameters = pars;
+
+            res.Description = "Get list of last quotes from all instruments selected from specific exhange.\r\n" +
+                              "Response in 'ExchangeSnapshotResult' event.";
+
             return res;
         }
 
@@ -939,7 +1003,7 @@ namespace NimbleStreamWinFormExample.FuncObjects
         }
 
         /// <summary>
-        /// Describes GetInstrumentTypes, which needs only the exchange.
+        /// Describes GetInstrumentTypes: the exchange and an optional request id.
         /// </summary>
         private ApiFunction FunGetInstrumentTypes()
         {
@@ -958,6 +1022,14 @@ namespace NimbleStreamWinFormExample.FuncObjects
                     Description = "Name of supported exchange. To get list of supported exchanges you can use 'GetExchanges' function",
                     Type = typeof(String),
                     Optional = false
+                },
+                new Parameter()
+                {
+                    Name = "requestId",
+                    Default = "",
+                    Description = "Not required string value, can be used to idenify data received in callback",
+                    Type = typeof(String),
+                    Optional = true
                 }
             };
             res.Parameters = pars;
