@@ -880,8 +880,10 @@ internal sealed class NimbleClient
         {
             ThreadPool.QueueUserWorkItem(_ =>
             {
-                _dignoDialog = UiHelper.GetDiagnosticMessageForm(value);
-                _dignoDialog.ShowDialog();
+                // Shown through a local: a second call may replace the field before this one shows.
+                var dialog = UiHelper.GetDiagnosticMessageForm(value);
+                _dignoDialog = dialog;
+                dialog.ShowDialog();
             });
         }
         else
@@ -1400,7 +1402,10 @@ internal sealed class NimbleClient
             SellQty = value.SellQty,
             ServerTime = value.ServerTime,
             TotalQtyTraded = value.TotalQtyTraded,
-            Value = value.Value
+            Value = value.Value,
+            PriceChange = value.PriceChange,
+            PriceChangePercentage = value.PriceChangePercentage,
+            OpenInterestChange = value.OpenInterestChange
         };
         
         OnRealtimeResult(sender, fakeRealtime);

@@ -129,7 +129,7 @@ public sealed class RtdLayer : ExcelRtdServer
 
         if (!success)
         {
-            Main.ClientLayer.UnsubscribeRealtime(value.Exchange, value.Token, this);
+            Main.ClientLayer.UnsubscribeRealtimeGreeks(value.Exchange, value.Token, this);
         }
     }
 

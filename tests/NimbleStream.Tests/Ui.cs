@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 
@@ -14,8 +15,13 @@ namespace NimbleStream.Tests
     {
         private static readonly SynchronizationContext Context;
 
+        [DllImport("libX11.so.6")]
+        private static extern int XInitThreads();
+
         static Ui()
         {
+            // The add-in's windows run on threads of their own beside this one.
+            XInitThreads();
             // The loop thread must not touch this class's statics before the constructor ends.
             SynchronizationContext context = null;
             using (var ready = new ManualResetEventSlim())
@@ -77,6 +83,44 @@ namespace NimbleStream.Tests
         public static object Field(object owner, string name)
         {
             return owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
+        }
+
+        /// <summary>Waits for an open form that passes and is not one of those already seen.</summary>
+        public static T WaitForForm<T>(Func<T, bool> match, params Form[] seen) where T : Form
+        {
+            return WaitFor(() => OpenForms<T>().FirstOrDefault(f => !seen.Contains(f) && f.IsHandleCreated && !f.IsDisposed && match(f)), f => f != null);
+        }
+
+        /// <summary>The open forms of a type; the add-in's threads may be opening others meanwhile.</summary>
+        public static T[] OpenForms<T>()
+        {
+            while (true)
+            {
+                try { return Application.OpenForms.OfType<T>().ToArray(); }
+                catch (InvalidOperationException) { }
+            }
+        }
+
+        /// <summary>
+        /// Runs the action on the form's own thread; a form that closes meanwhile fails the test
+        /// instead of hanging it.
+        /// </summary>
+        public static TResult OnForm<TResult>(Control control, Func<TResult> action)
+        {
+            var call = control.BeginInvoke(action);
+            if (!call.AsyncWaitHandle.WaitOne(10000))
+                throw new TimeoutException("The window's thread did not answer.");
+            return (TResult)control.EndInvoke(call);
+        }
+
+        public static string MessageText(Form box)
+        {
+            return (string)box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box);
+        }
+
+        public static Form WaitForMessageBox(string text)
+        {
+            return WaitForForm<Form>(f => f.GetType().Name == "MessageBoxForm" && MessageText(f).Contains(text));
         }
     }
 }

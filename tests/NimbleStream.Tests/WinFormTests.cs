@@ -229,13 +229,9 @@ namespace NimbleStream.Tests
                     form.Choose("ConnectAsync", "host=127.0.0.1", "port=abc");
                     form.Control<Button>("btnRun").PerformClick();
                 });
-                var box = Ui.WaitFor(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => !(f is frmMain)), f => f != null);
-                var message = Ui.Run(() =>
-                {
-                    var texts = box.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Where(f => f.FieldType == typeof(string)).Select(f => (string)f.GetValue(box));
-                    box.Close();
-                    return string.Join("|", texts);
-                });
+                var box = Ui.WaitForMessageBox("Parameter type is");
+                var message = Ui.MessageText(box);
+                Ui.OnForm(box, () => box.DialogResult = DialogResult.OK);
                 Thread.Sleep(300);
 
                 Assert.Contains("Parameter can't be empty\r\nParameter type is System.Int32, suitable value is '4525'", message);

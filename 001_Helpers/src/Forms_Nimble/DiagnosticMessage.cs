@@ -36,6 +36,13 @@ namespace Forms_Nimble
                     return;
                 }
 
+                // A window not shown yet only takes the text; OnLoad starts its timer.
+                if (!IsHandleCreated)
+                {
+                    _txtInfo.Text = value;
+                    return;
+                }
+
                 // Stopping before restarting gives each new message the full 3 s.
                 _tmrPending.Stop();
 

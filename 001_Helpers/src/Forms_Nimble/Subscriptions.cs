@@ -5,7 +5,7 @@ using System.Drawing;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using nimbleStream;
+using DataStream = syraVik.DataStream;
 
 namespace Forms_Nimble
 {

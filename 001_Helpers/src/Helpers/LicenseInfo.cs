@@ -2,7 +2,8 @@ namespace Helpers{
     using System;
 
     /// <summary>
-    /// Licence and endpoint details. Setting EndPoint also sets EndPointHost and EndPointPort.
+    /// Licence and endpoint details. Setting EndPoint also sets EndPointHost and EndPointPort; the
+    /// app setting "EndPoint" (host:port) replaces the default endpoint.
     /// </summary>
     public class LicenseInfo
     {
@@ -77,7 +78,7 @@ namespace Helpers{
                 AppId = SysInfo.GetBackCompatibleAppID(),
                 AppName = _appName,
                 BrokerName = _brokerName,
-                EndPoint = _endpoint,
+                EndPoint = System.Configuration.ConfigurationManager.AppSettings["EndPoint"] ?? _endpoint,
             };
         }
 
