@@ -881,9 +881,12 @@ internal sealed class NimbleClient
             ThreadPool.QueueUserWorkItem(_ =>
             {
                 // Shown through a local: a second call may replace the field before this one shows.
-                var dialog = UiHelper.GetDiagnosticMessageForm(value);
-                _dignoDialog = dialog;
-                dialog.ShowDialog();
+                // Disposed once closed, so the next message opens a new window.
+                using ( var dialog = UiHelper.GetDiagnosticMessageForm(value) )
+                {
+                    _dignoDialog = dialog;
+                    dialog.ShowDialog();
+                }
             });
         }
         else

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -6,8 +7,10 @@ using System.Windows.Forms;
 using ExcelDna.Integration;
 using Helpers;
 using Xunit;
+using Xunit.Abstractions;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: TestCollectionOrderer("NimbleStream.Tests.AddInLast", "NimbleStream.Tests")]
 
 namespace NimbleStream.Tests
 {
@@ -19,6 +22,7 @@ namespace NimbleStream.Tests
     public static class AddIn
     {
         private const BindingFlags Members = BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public;
+        public const string Collection = "Excel add-in";
         public static readonly StandInServer Server = new StandInServer();
         public static readonly ExcelApplication Excel = ExcelApplication.Instance;
         public static readonly object Client;
@@ -41,8 +45,10 @@ namespace NimbleStream.Tests
         /// <summary>Connects the add-in's client again and waits for it to sign in.</summary>
         public static void Connect()
         {
-            Call(Client, "Connect");
-            Ui.WaitFor(() => Get(Client, "_authenticated"), a => (bool)a);
+            // Read through Ui alone: the UI thread must not wait for this class's constructor.
+            var client = Client;
+            Call(client, "Connect");
+            Ui.WaitFor(() => Ui.Field(client, "_authenticated"), a => (bool)a);
         }
 
         public static void Licensed(object client)
@@ -81,6 +87,19 @@ namespace NimbleStream.Tests
         public static object WaitForCell(string cell, Func<object, bool> done)
         {
             return Ui.WaitFor(() => new[] { Excel[cell] }, v => done(v[0]))[0];
+        }
+    }
+
+    /// <summary>
+    /// Runs the add-in's tests after all others. Its windows stay open on threads of their own,
+    /// and Mono then lets those threads take X events that frmMain's text box waits for when it
+    /// scrolls.
+    /// </summary>
+    public class AddInLast : ITestCollectionOrderer
+    {
+        public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> testCollections)
+        {
+            return testCollections.OrderBy(c => c.DisplayName == AddIn.Collection);
         }
     }
 }

@@ -12,6 +12,7 @@ namespace NimbleStream.Tests
     /// Each worksheet function as Excel calls it: a formula entered into a cell, its table written
     /// from that cell, or its RTD value kept up to date.
     /// </summary>
+    [Collection(AddIn.Collection)]
     public class ExcelTests
     {
         private static object[] Table(string formula, params (int Row, int Column, string Text)[] expected)

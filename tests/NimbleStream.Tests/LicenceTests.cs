@@ -8,6 +8,7 @@ namespace NimbleStream.Tests
     /// <summary>
     /// The licence flow against the stand-in licence server, which always refuses.
     /// </summary>
+    [Collection(AddIn.Collection)]
     public class LicenceTests
     {
         private static void Click(Form form, string button)
@@ -137,15 +138,16 @@ namespace NimbleStream.Tests
         {
             var license = AddIn.License(AddIn.Client);
             var endPoint = license.EndPoint;
-            Ui.WaitFor(() => Ui.OpenForms<DiagnosticMessage>(), open => open.Length == 0);
+            // The next message opens a new window once the last one is closed and disposed.
+            Ui.WaitFor(() => new[] { AddIn.Get(AddIn.Client, "_dignoDialog") as Form }, d => d[0] == null || d[0].IsDisposed);
 
             license.EndPoint = "127.0.0.1:" + StandInServer.FreePort();
             AddIn.Call(AddIn.Client, "Connect");
             var window = Ui.WaitForForm<DiagnosticMessage>(f => f.Visible);
-            var connecting = Text(window, "_txtInfo");
+            var connecting = window == null ? null : Text(window, "_txtInfo");
             license.EndPoint = endPoint;
             AddIn.Connect();
-            var connected = Ui.WaitFor(() => new[] { Text(window, "_txtInfo") }, t => t[0] == "Connected!")[0];
+            var connected = Ui.WaitFor(() => new[] { window == null ? null : Text(window, "_txtInfo") }, t => t[0] == "Connected!")[0];
 
             Assert.Equal("Connecting ...", connecting);
             Assert.Equal("Connected!", connected);

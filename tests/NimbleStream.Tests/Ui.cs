@@ -9,11 +9,13 @@ using System.Windows.Forms;
 namespace NimbleStream.Tests
 {
     /// <summary>
-    /// One Windows Forms thread with a message loop for every test; Run executes on it.
+    /// One Windows Forms thread with a message loop for every test; Run executes on it. Calls go
+    /// through a control of that thread: Mono's WindowsFormsSynchronizationContext shares one
+    /// control between all threads, made on whichever thread came first.
     /// </summary>
     public static class Ui
     {
-        private static readonly SynchronizationContext Context;
+        private static readonly Control Loop;
 
         [DllImport("libX11.so.6")]
         private static extern int XInitThreads();
@@ -23,13 +25,13 @@ namespace NimbleStream.Tests
             // The add-in's windows run on threads of their own beside this one.
             XInitThreads();
             // The loop thread must not touch this class's statics before the constructor ends.
-            SynchronizationContext context = null;
+            Control loop = null;
             using (var ready = new ManualResetEventSlim())
             {
                 var thread = new Thread(() =>
                 {
-                    context = new WindowsFormsSynchronizationContext();
-                    SynchronizationContext.SetSynchronizationContext(context);
+                    loop = new Control();
+                    loop.CreateControl();
                     ready.Set();
                     Application.Run();
                 });
@@ -38,18 +40,18 @@ namespace NimbleStream.Tests
                 thread.Start();
                 ready.Wait();
             }
-            Context = context;
+            Loop = loop;
         }
 
         public static T Run<T>(Func<T> action)
         {
             T result = default(T);
             Exception error = null;
-            Context.Send(_ =>
+            Loop.Invoke(new MethodInvoker(() =>
             {
                 try { result = action(); }
                 catch (Exception ex) { error = ex; }
-            }, null);
+            }));
             if (error != null)
                 throw new TargetInvocationException(error);
             return result;
@@ -62,7 +64,7 @@ namespace NimbleStream.Tests
 
         public static void Post(Action action)
         {
-            Context.Post(_ => action(), null);
+            Loop.BeginInvoke(action);
         }
 
         /// <summary>

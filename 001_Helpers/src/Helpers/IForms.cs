@@ -4,9 +4,9 @@ namespace Helpers
     using System.Windows.Forms;
 
     /// <summary>
-    /// The diagnostic window as NimbleClient uses it: shown once, then given newer messages.
+    /// The diagnostic window as NimbleClient uses it: shown, given newer messages while open, disposed once closed.
     /// </summary>
-    public interface IDiagnosticMessage
+    public interface IDiagnosticMessage : IDisposable
     {
         bool IsDisposed { get; }
 
