@@ -103,29 +103,15 @@ namespace ExcelDna.Integration
         /// <summary>
         /// What a cell shows: its value, or the latest value of the RTD topic its formula reads.
         /// </summary>
-        public object this[string cell]
-        {
-            get
-            {
-                var key = Address(cell);
-                lock (_locker)
-                {
-                    if (_links.TryGetValue(key, out var topic))
-                        return topic.Value;
-                    return _cells.TryGetValue(key, out var value) ? value : null;
-                }
-            }
-        }
+        public object this[string cell] => Value(Address(cell));
 
-        /// <summary>
-        /// The latest value of every RTD topic, keyed by its arguments joined with ", ".
-        /// </summary>
-        public IDictionary<string, object> Topics
+        private object Value((int Row, int Column) key)
         {
-            get
+            lock (_locker)
             {
-                lock (_locker)
-                    return _topics.ToDictionary(t => t.Key, t => t.Value.Value);
+                if (_links.TryGetValue(key, out var topic))
+                    return topic.Value;
+                return _cells.TryGetValue(key, out var value) ? value : null;
             }
         }
 
@@ -142,7 +128,7 @@ namespace ExcelDna.Integration
                 {
                     var columns = used.Where(c => c.Row == row).Select(c => c.Column).OrderBy(c => c).ToList();
                     var first = columns.First();
-                    var values = Enumerable.Range(first, columns.Last() - first + 1).Select(c => Show(this[Name(row, c)]));
+                    var values = Enumerable.Range(first, columns.Last() - first + 1).Select(c => Show(Value((row, c))));
                     text.AppendLine(Name(row, first) + ": " + string.Join(" | ", values));
                 }
                 foreach (var topic in _topics)
