@@ -2301,10 +2301,12 @@ internal sealed class NimbleClient
             switch ( subsType )
             {
                 case "Realtime":
+                case "Greeks":
+                    var greeks = subsType == "Greeks";
                     key = string.Format(
                         CultureInfo.InvariantCulture,
                         "{0}-{1}-{2}",
-                        "SubscribeRealtime",
+                        greeks ? "SubscribeRealtimeGreeks" : "SubscribeRealtime",
                         exchange,
                         instrumentIdentifier).ToUpper();
 
@@ -2328,6 +2330,13 @@ internal sealed class NimbleClient
                     if ( !unsubs )
                     {
                         continue;
+                    }
+
+                    if ( greeks )
+                    {
+                        _client.SubscribeRealtimeGreeks(exchange, instrumentIdentifier, true);
+                        _subscriptionsForm?.RemoveRealtimeGreeksSubscription(instrumentIdentifier);
+                        break;
                     }
 
                     _client.SubscribeRealtime(exchange, instrumentIdentifier, true);

@@ -116,20 +116,22 @@ namespace NimbleStream.Tests
             Assert.Equal("ERR", AddIn.Excel[rtd]);
         }
 
-        [Fact]
-        public void UncheckedSubscriptionIsUnsubscribed()
+        [Theory]
+        [InlineData("=Nimble_SubscribeRealtime(\"MCX\",\"GOLD-I\",\"LastTradeTime\")", "Realtime_GOLD-I")]
+        [InlineData("=Nimble_SubscribeRealtimeGreeks(\"NFO\",\"52535\",\"Delta\")", "Greeks_52535")]
+        public void UncheckedSubscriptionIsUnsubscribed(string formula, string nodeName)
         {
             var cell = AddIn.Cell();
-            AddIn.Excel.Enter(cell, "=Nimble_SubscribeRealtime(\"MCX\",\"GOLD-I\",\"LastTradeTime\")");
-            AddIn.WaitForCell(cell, v => v is DateTime);
+            AddIn.Excel.Enter(cell, formula);
+            AddIn.WaitForCell(cell, v => v is DateTime || v is double);
             var window = (Subscriptions)AddIn.Get(AddIn.Client, "_subscriptionsForm");
             var tree = (TreeView)Ui.Field(window, "_tvSubscriptions");
-            var node = Ui.OnForm(window, () => tree.Nodes.Find("Realtime_GOLD-I", true).Single());
+            var node = Ui.OnForm(window, () => tree.Nodes.Find(nodeName, true).Single());
 
             window.BeginInvoke(new MethodInvoker(() => node.Checked = false));
             var question = Ui.WaitForMessageBox("RT Data will be unsubscribed");
             Ui.OnForm(question, () => question.DialogResult = DialogResult.Yes);
-            var gone = Ui.WaitFor(() => new[] { Ui.OnForm(window, () => tree.Nodes.Find("Realtime_GOLD-I", true).Length) }, n => n[0] == 0);
+            var gone = Ui.WaitFor(() => new[] { Ui.OnForm(window, () => tree.Nodes.Find(nodeName, true).Length) }, n => n[0] == 0);
             Thread.Sleep(700);
             var stopped = AddIn.Excel[cell];
             Thread.Sleep(1200);
