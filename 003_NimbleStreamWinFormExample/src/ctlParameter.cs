@@ -85,7 +85,7 @@ namespace NimbleStreamWinFormExample
                 if (Value.Type == typeof(string))
                 {
                     Value.Current = val;
-                    result = true;
+                    result = val.Length > 0;
                 }
 
                 if (Value.Type == typeof(int))

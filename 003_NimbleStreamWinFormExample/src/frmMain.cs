@@ -218,7 +218,6 @@ namespace NimbleStreamWinFormExample
             _client.LastQuoteArrayOptionGreeksResult += client_LastQuoteArrayOptionGreeksResult;
             _client.LastQuoteArrayShortResult += client_LastQuoteArrayShortResult;
             _client.LastQuoteArrayShortWithCloseResult += client_LastQuoteArrayShortWithCloseResult;
-            _client.LastQuoteShortResult += client_LastQuoteShortResult;
             _client.LastQuoteShortWithCloseResult += client_LastQuoteShortWithCloseResult;
 
             _client.InstrumentTypesResult += client_InstrumentTypesResult;

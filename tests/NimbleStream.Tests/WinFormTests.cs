@@ -130,6 +130,17 @@ namespace NimbleStream.Tests
         }
 
         [Fact]
+        public void EachAnswerIsLoggedOnce()
+        {
+            var form = _fixture.Form;
+            var start = form.Log.Length;
+            form.Run("GetLastQuoteShort", new[] { "received LastQuoteShortResult" }, "instrumentIdentifier=INFY-EQ", "exchange=NSE", "isShortidentifier=true");
+            form.Run("GetExchanges", new[] { "received ExchangesResult" });
+
+            Assert.Single(form.Log.Substring(start).Split('\n').Where(line => line.EndsWith("received LastQuoteShortResult\r")));
+        }
+
+        [Fact]
         public void GetHistoryGivesCandlesWithTheRequestIdAndTicksUpToMax()
         {
             var candles = _fixture.Form.Run("GetHistory", new[] { "\treq-7\r\n" }, "requestId=req-7");
@@ -219,14 +230,16 @@ namespace NimbleStream.Tests
             }
         }
 
-        [Fact]
-        public void BadParameterShowsTheValidationMessageAndSendsNothing()
+        [Theory]
+        [InlineData("port=abc", "System.Int32, suitable value is '4525'")]
+        [InlineData("host=", "System.String, suitable value is 'datafeed.example'")]
+        public void BadParameterShowsTheValidationMessageAndSendsNothing(string setting, string shown)
         {
             using (var form = new MainForm())
             {
                 Ui.Post(() =>
                 {
-                    form.Choose("ConnectAsync", "host=127.0.0.1", "port=abc");
+                    form.Choose("ConnectAsync", "host=127.0.0.1", "port=4525", setting);
                     form.Control<Button>("btnRun").PerformClick();
                 });
                 var box = Ui.WaitForMessageBox("Parameter type is");
@@ -234,7 +247,7 @@ namespace NimbleStream.Tests
                 Ui.OnForm(box, () => box.DialogResult = DialogResult.OK);
                 Thread.Sleep(300);
 
-                Assert.Contains("Parameter can't be empty\r\nParameter type is System.Int32, suitable value is '4525'", message);
+                Assert.Contains("Parameter can't be empty\r\nParameter type is " + shown, message);
                 Assert.DoesNotContain("Connection Started.", form.Log);
             }
         }
