@@ -727,10 +727,10 @@ namespace syraVik.DataStream
         {
             get
             {
-                // Both bounds enter the key as raw ticks, so two requests that differ only below a
-                // second give different keys, even though the wire text keeps whole seconds.
-                // Limitations is part of the key, and UserTag is not.
-                var results = "EXCHANGESNAPSHOT:" + Exchange + Periodicity.ToString() + Period.ToString() + InstrumentType + From.Ticks.ToString() + To.Ticks.ToString() + NonTraded.ToString() + string.Join(" ", Limitations);
+                // Both bounds enter the key in whole seconds, as the wire text keeps them, so an
+                // echoed request gives the key of the one sent. Limitations is part of the key (none
+                // when unset, as after decoding), and UserTag is not.
+                var results = "EXCHANGESNAPSHOT:" + Exchange + Periodicity.ToString() + Period.ToString() + InstrumentType + (From.Ticks / TimeSpan.TicksPerSecond).ToString() + (To.Ticks / TimeSpan.TicksPerSecond).ToString() + NonTraded.ToString() + string.Join(" ", Limitations ?? new List<string>());
                 return results.ToUpper();
             }
         }
@@ -878,9 +878,9 @@ namespace syraVik.DataStream
         {
             get
             {
-                // Date enters the key as raw ticks and Limitations is joined with spaces. UserTag
-                // is left out.
-                var results = "EXCHANGESNAPSHOTAFTERMARKET:" + Exchange + Periodicity.ToString() + Period.ToString() + InstrumentType + Date.Ticks.ToString() + NonTraded.ToString() + string.Join(" ", Limitations);
+                // Date enters the key in whole seconds, as the wire text keeps it, and Limitations
+                // (none when unset) is joined with spaces. UserTag is left out.
+                var results = "EXCHANGESNAPSHOTAFTERMARKET:" + Exchange + Periodicity.ToString() + Period.ToString() + InstrumentType + (Date.Ticks / TimeSpan.TicksPerSecond).ToString() + NonTraded.ToString() + string.Join(" ", Limitations ?? new List<string>());
                 return results.ToUpper();
             }
         }

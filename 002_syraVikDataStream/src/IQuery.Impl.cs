@@ -15,7 +15,7 @@ namespace syraVik.DataStream
     public class DS_HistoryRequest : QueryBase
     {
         public override byte MsgID { get { return 16; } }
-        public override string RefState { get { return ("HISTORY:" + Exchange + InstrumentIdentifier + Periodicity + Period + "M" + Max + From?.Ticks + "T" + To?.Ticks + IsShortIdentifier).ToUpper(); } }
+        public override string RefState { get { return ("HISTORY:" + Exchange + InstrumentIdentifier + Periodicity + Period + "M" + Max + From?.Ticks / TimeSpan.TicksPerSecond + "T" + To?.Ticks / TimeSpan.TicksPerSecond + IsShortIdentifier).ToUpper(); } }
         public string Exchange { get; set; }
         public string InstrumentIdentifier { get; set; }
         public HistoryType Periodicity { get; set; }
@@ -79,7 +79,7 @@ namespace syraVik.DataStream
     public class DS_HistoryGreeksRequest : QueryBase
     {
         public override byte MsgID { get { return 115; } }
-        public override string RefState { get { return ("HISTORYGREEKS:" + Exchange + InstrumentIdentifier + "M" + Max + From?.Ticks + "T" + To?.Ticks + IsShortIdentifier).ToUpper(); } }
+        public override string RefState { get { return ("HISTORYGREEKS:" + Exchange + InstrumentIdentifier + "M" + Max + From?.Ticks / TimeSpan.TicksPerSecond + "T" + To?.Ticks / TimeSpan.TicksPerSecond + IsShortIdentifier).ToUpper(); } }
         public string Exchange { get; set; }
         public string InstrumentIdentifier { get; set; }
         public int Max { get; set; }

@@ -45,6 +45,23 @@ namespace NimbleStream.Tests
         }
 
         [Fact]
+        public void EchoedRequestsKeepTheirKey()
+        {
+            var from = Time.AddMilliseconds(250);
+            var request = new DS_ExchangeSnapshotRequest { Exchange = "NFO", Periodicity = PeriodicityType.MINUTE, Period = 5, InstrumentType = "FUTIDX", From = from, To = from.AddHours(1), Limitations = new List<string>() };
+            var afterMarket = new DS_ExchangeSnapshotAfterMarketRequest { Exchange = "NFO", Periodicity = PeriodicityType.MINUTE, Period = 5, InstrumentType = "FUTIDX", Date = from, Limitations = new List<string>() };
+            var history = new DS_HistoryRequest { Exchange = "NFO", InstrumentIdentifier = "NIFTY-I", Periodicity = HistoryType.Minute, Period = 1, From = from, To = from.AddHours(1) };
+
+            var got = new DS_ExchangeSnapshotResult(new DS_ExchangeSnapshotResult { Request = request, Result = new List<DS_ExchangeSnapshotItem>() }.GetBytes());
+            var gotAfterMarket = new DS_ExchangeSnapshotAfterMarketRequest(afterMarket.GetBytes());
+            var gotHistory = new DS_HistoryOHLCResult(new DS_HistoryOHLCResult { Request = history, Result = new List<DS_HistoryOHLCResultItem>() }.GetBytes());
+
+            Assert.Equal(request.RefState, got.RefState);
+            Assert.Equal(afterMarket.RefState, gotAfterMarket.RefState);
+            Assert.Equal(history.RefState, gotHistory.RefState);
+        }
+
+        [Fact]
         public void QuoteArraysKeepEveryRowInOrder()
         {
             var request = new DS_LastQuoteRequest { Function = "GetLastQuoteArray", Exchange = "NFO", Instruments = new List<DS_StringType> { new DS_StringType("NIFTY-I"), new DS_StringType("NIFTY-II") }, IsShortIdentifier = true };
