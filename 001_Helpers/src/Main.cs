@@ -155,7 +155,7 @@ public class Main : IExcelAddIn
         // rejected along with an empty exchange.
         if (string.IsNullOrEmpty(exchange) || period < 1)
         {
-            caller.SetValue("ERR");
+            ExcelAsyncUtil.QueueAsMacro(() => caller.SetValue("ERR"));
             return;
         }
         ClientLayer.GetExchangeSnapshots(exchange, periodicity, period, instrumentType, caller);
@@ -166,7 +166,7 @@ public class Main : IExcelAddIn
         ExcelReference caller = XlCall.Excel(XlCall.xlfCaller) as ExcelReference ?? throw new Exception();
         if (string.IsNullOrEmpty(exchange))
         {
-            caller.SetValue("ERR");
+            ExcelAsyncUtil.QueueAsMacro(() => caller.SetValue("ERR"));
             return;
         }
         ClientLayer.GetInstrumentTypes(exchange, caller);
@@ -176,7 +176,7 @@ public class Main : IExcelAddIn
         ExcelReference caller = XlCall.Excel(XlCall.xlfCaller) as ExcelReference ?? throw new Exception();
         if (string.IsNullOrEmpty(exchange))
         {
-            caller.SetValue("ERR");
+            ExcelAsyncUtil.QueueAsMacro(() => caller.SetValue("ERR"));
             return;
         }
         ClientLayer.GetProducts(exchange, instrumentType, caller);
@@ -186,7 +186,7 @@ public class Main : IExcelAddIn
         ExcelReference caller = XlCall.Excel(XlCall.xlfCaller) as ExcelReference ?? throw new Exception();
         if (string.IsNullOrEmpty(exchange))
         {
-            caller.SetValue("ERR");
+            ExcelAsyncUtil.QueueAsMacro(() => caller.SetValue("ERR"));
             return;
         }
         ClientLayer.GetExpiryDates(exchange, instrumentType, product, caller);
@@ -196,7 +196,7 @@ public class Main : IExcelAddIn
         ExcelReference caller = XlCall.Excel(XlCall.xlfCaller) as ExcelReference ?? throw new Exception();
         if (string.IsNullOrEmpty(exchange))
         {
-            caller.SetValue("ERR");
+            ExcelAsyncUtil.QueueAsMacro(() => caller.SetValue("ERR"));
             return;
         }
         ClientLayer.GetStrikePrices(exchange, instrumentType, product, expiry, optionType, caller);
@@ -208,7 +208,7 @@ public class Main : IExcelAddIn
         // Periodicity and period are optional, so only exchange and identifier are required here.
         if (string.IsNullOrEmpty(exchange) || string.IsNullOrEmpty(instrumentIdentifier))
         {
-            caller.SetValue("ERR");
+            ExcelAsyncUtil.QueueAsMacro(() => caller.SetValue("ERR"));
             return;
         }
         // Zero is the worksheet default for an omitted numeric argument, so it is turned into a
@@ -223,7 +223,7 @@ public class Main : IExcelAddIn
         ExcelReference caller = XlCall.Excel(XlCall.xlfCaller) as ExcelReference ?? throw new Exception();
         if (string.IsNullOrEmpty(exchange))
         {
-            caller.SetValue("ERR");
+            ExcelAsyncUtil.QueueAsMacro(() => caller.SetValue("ERR"));
             return;
         }
         ClientLayer.GetInstruments(exchange, caller);
@@ -234,7 +234,7 @@ public class Main : IExcelAddIn
         ExcelReference caller = XlCall.Excel(XlCall.xlfCaller) as ExcelReference ?? throw new Exception();
         if (string.IsNullOrEmpty(exchange) || string.IsNullOrEmpty(instrumentIdentifier))
         {
-            caller.SetValue("ERR");
+            ExcelAsyncUtil.QueueAsMacro(() => caller.SetValue("ERR"));
             return;
         }
         ClientLayer.GetLastQuote(exchange, instrumentIdentifier, caller);
@@ -251,7 +251,7 @@ public class Main : IExcelAddIn
         // commas, as in "A,,B", are still passed on.
         if (string.IsNullOrEmpty(exchange) || string.IsNullOrEmpty(instrumentIdentifiers))
         {
-            caller.SetValue("ERR");
+            ExcelAsyncUtil.QueueAsMacro(() => caller.SetValue("ERR"));
             return;
         }
         ClientLayer.GetLastQuoteArray(exchange, instrumentsList, caller);
@@ -263,7 +263,7 @@ public class Main : IExcelAddIn
         // Expiry, option type and strike price are not checked and may be empty when passed on.
         if (string.IsNullOrEmpty(exchange) || string.IsNullOrEmpty(product))
         {
-            caller.SetValue("ERR");
+            ExcelAsyncUtil.QueueAsMacro(() => caller.SetValue("ERR"));
             return;
         }
         ClientLayer.GetLastQuoteOptionChain(exchange, product, expiry, optionType, strikePrice, caller);
@@ -274,7 +274,7 @@ public class Main : IExcelAddIn
         ExcelReference caller = XlCall.Excel(XlCall.xlfCaller) as ExcelReference ?? throw new Exception();
         if (string.IsNullOrEmpty(exchange) || string.IsNullOrEmpty(token))
         {
-            caller.SetValue("ERR");
+            ExcelAsyncUtil.QueueAsMacro(() => caller.SetValue("ERR"));
             return;
         }
         ClientLayer.GetLastQuoteOptionGreeks(exchange, token, caller);
@@ -288,7 +288,7 @@ public class Main : IExcelAddIn
         ExcelReference caller = XlCall.Excel(XlCall.xlfCaller) as ExcelReference ?? throw new Exception();
         if (string.IsNullOrEmpty(exchange) || string.IsNullOrEmpty(tokens))
         {
-            caller.SetValue("ERR");
+            ExcelAsyncUtil.QueueAsMacro(() => caller.SetValue("ERR"));
             return;
         }
         ClientLayer.GetLastQuoteArrayOptionGreeks(exchange, tokensList, caller);
@@ -300,7 +300,7 @@ public class Main : IExcelAddIn
         // Same checks as the option chain lookup: only exchange and product must be non-empty.
         if (string.IsNullOrEmpty(exchange) || string.IsNullOrEmpty(product))
         {
-            caller.SetValue("ERR");
+            ExcelAsyncUtil.QueueAsMacro(() => caller.SetValue("ERR"));
             return;
         }
         ClientLayer.GetLastQuoteOptionGreeksChain(exchange, product, expiry, optionType, strikePrice, caller);
@@ -354,18 +354,18 @@ public class Main : IExcelAddIn
     public void AutoClose()
     {
         // AutoOpen creates the client, so Disconnect is only reached on a client that AutoOpen set
-        // up; the instance is kept so a later AutoOpen reuses it.
+        // up; the instance is kept so a later AutoOpen reuses it and connects it again.
         ClientLayer.Disconnect();
     }
     public void AutoOpen()
     {
         // AutoOpen can run again when the add-in is reloaded in the same process; the null check
-        // keeps a single client and connection alive instead of opening a second one.
+        // keeps a single client, and Connect replaces its connection instead of opening a second.
         if (ClientLayer == null)
         {
             ClientLayer = new NimbleClient();
-            ClientLayer.Connect();
         }
+        ClientLayer.Connect();
         // IntelliSense registration makes the ExcelArgument descriptions appear as in-cell
         // tooltips while a formula is typed.
         ExcelDna.IntelliSense.IntelliSenseServer.Register();

@@ -46,7 +46,8 @@ internal sealed class NimbleClient
     /// <summary>
     /// Starts two pool jobs. One shows the modal subscriptions window once per instance, because
     /// the field check skips it afterwards. The other swaps in a fresh client. Since the jobs run
-    /// in parallel, _subscriptionsForm may still be null for a short time after Connect returns.
+    /// in parallel, _subscriptionsForm may still be null for a short time after Connect returns,
+    /// and a subscription made then is not listed in the window.
     /// </summary>
     public void Connect()
     {
@@ -219,7 +220,7 @@ internal sealed class NimbleClient
     {
         var key = string.Format(
             CultureInfo.InvariantCulture,
-            "{0}-{1}-{2}-{3}",
+            "{0}-{1}-{2}-{3}-{4}-{5}",
             "GetStrikePrices",
             exchange,
             instrumentType,
@@ -496,7 +497,7 @@ internal sealed class NimbleClient
             _client.SubscribeRealtime(exchange, instrumentIdentifier);
             // The form shows only identifiers, so the same identifier on two exchanges shares a
             // single entry.
-            _subscriptionsForm.AddRealtimeSubscription(exchange, instrumentIdentifier);
+            _subscriptionsForm?.AddRealtimeSubscription(exchange, instrumentIdentifier);
         }
 
         return value;
@@ -542,7 +543,7 @@ internal sealed class NimbleClient
 
             GetLastQuoteOptionGreeks(exchange, token, null);
             _client.SubscribeRealtimeGreeks(exchange, token);
-            _subscriptionsForm.AddRealtimeGreeksSubscription(exchange, token);
+            _subscriptionsForm?.AddRealtimeGreeksSubscription(exchange, token);
         }
         
         return value;
@@ -607,7 +608,7 @@ internal sealed class NimbleClient
             // The snapshot answer reaches subscribers through OnSnapshotResult.
             GetSnapshot(exchange, instrumentIdentifier, prdt, prd, null);
             _client.SubscribeSnapshot(exchange, instrumentIdentifier, prdt, prd);
-            _subscriptionsForm.AddSnapshotSubscription(exchange, instrumentIdentifier, prdt, prd);
+            _subscriptionsForm?.AddSnapshotSubscription(exchange, instrumentIdentifier, prdt, prd);
         }
 
         return value;
@@ -674,7 +675,7 @@ internal sealed class NimbleClient
         if ( unsubs )
         {
             _client.SubscribeRealtime(exchange, instrumentIdentifier, true);
-            _subscriptionsForm.RemoveRealtimeSubscription(instrumentIdentifier);
+            _subscriptionsForm?.RemoveRealtimeSubscription(instrumentIdentifier);
         }
     }
 
@@ -764,7 +765,7 @@ internal sealed class NimbleClient
         if ( unsubs )
         {
             _client.SubscribeRealtimeGreeks(exchange, token, true);
-            _subscriptionsForm.RemoveRealtimeGreeksSubscription(token);
+            _subscriptionsForm?.RemoveRealtimeGreeksSubscription(token);
         }
     }
     
@@ -2017,9 +2018,9 @@ internal sealed class NimbleClient
     }
 
     /// <summary>
-    /// Only the first data point is used, and it is passed on as a realtime snapshot to the
-    /// subscribers. Results with no request attached are ignored because Period and Periodicity are
-    /// taken from the request.
+    /// Cells waiting on GetSnapshot get every data point as a table. Only the first data point is
+    /// passed on as a realtime snapshot to the subscribers. Results with no request attached are
+    /// ignored because Period and Periodicity are taken from the request.
     /// </summary>
     private void OnSnapshotResult(object sender, DS_SnapshotResult value)
     {
@@ -2033,6 +2034,47 @@ internal sealed class NimbleClient
         {
             // Snapshot requests are only supported for now.
             return;
+        }
+
+        // The key GetSnapshot built for its single instrument.
+        var key = string.Format(
+            CultureInfo.InvariantCulture,
+            "{0}-{1}-{2}-{3}-{4}",
+            "GetSnapshot",
+            value.Request.Exchange,
+            string.Join(" ", value.Request.Instruments.Select(x => x.Value)),
+            value.Request.Periodicity,
+            value.Request.Period).ToUpper();
+
+        var pending = ExtractPending(key);
+        if ( pending != null )
+        {
+            var values = new object[value.Result.Count + 1, 9];
+            values[0, 0] = "Exchange";
+            values[0, 1] = "Instrument Identifier";
+            values[0, 2] = "Last Trade Time";
+            values[0, 3] = "Traded Qty";
+            values[0, 4] = "Open";
+            values[0, 5] = "High";
+            values[0, 6] = "Low";
+            values[0, 7] = "Close";
+            values[0, 8] = "Open Interest";
+            var i = 1;
+            foreach ( var point in value.Result )
+            {
+                values[i, 0] = point.Exchange;
+                values[i, 1] = point.InstrumentIdentifier;
+                values[i, 2] = point.LastTradeTime;
+                values[i, 3] = point.TradedQty;
+                values[i, 4] = point.Open;
+                values[i, 5] = point.High;
+                values[i, 6] = point.Low;
+                values[i, 7] = point.Close;
+                values[i, 8] = point.OpenInterest;
+                i++;
+            }
+
+            ShareData(pending, values);
         }
 
         var dataPoint = value.Result.First();
@@ -2184,7 +2226,7 @@ internal sealed class NimbleClient
     {
         var key = string.Format(
             CultureInfo.InvariantCulture,
-            "{0}-{1}-{2}-{3}",
+            "{0}-{1}-{2}-{3}-{4}-{5}",
             "GetStrikePrices",
             value.Request.Exchange,
             value.Request.InstrumentType,
@@ -2243,12 +2285,12 @@ internal sealed class NimbleClient
         if ( _authenticated )
         {
             List<Action> pendingActions = null;
-            List<KeyValuePair<string, string>> realtimeSubs = null;
+            List<KeyValuePair<string, KeyValuePair<string, string>>> realtimeSubs = null;
             lock ( _locker )
             {
                 if ( _realtimeSubscriptions.Count > 0 )
                 {
-                    realtimeSubs = new List<KeyValuePair<string, string>>(_realtimeSubscriptions.Values);
+                    realtimeSubs = new List<KeyValuePair<string, KeyValuePair<string, string>>>(_realtimeSubscriptions);
                 }
 
                 if ( _pendingActions.Count > 0 )
@@ -2262,9 +2304,25 @@ internal sealed class NimbleClient
                 // Re-subscribe realtime requests...
                 foreach ( var sub in realtimeSubs )
                 {
-                    // Every entry is replayed through SubscribeRealtime, whichever Subscribe
-                    // method added it.
-                    _client.SubscribeRealtime(sub.Key, sub.Value, false);
+                    // Each entry is replayed through the Subscribe method that added it; the key
+                    // tells which, and a snapshot key ends with its periodicity and interval.
+                    var parts = sub.Key.Split('-');
+                    if ( sub.Key.StartsWith("SUBSCRIBESNAPSHOT-") )
+                    {
+                        _client.SubscribeSnapshot(
+                            sub.Value.Key,
+                            sub.Value.Value,
+                            (PeriodicityType)Enum.Parse(typeof(PeriodicityType), parts[parts.Length - 2]),
+                            int.Parse(parts[parts.Length - 1], CultureInfo.InvariantCulture));
+                    }
+                    else if ( sub.Key.StartsWith("SUBSCRIBEREALTIMEGREEKS-") )
+                    {
+                        _client.SubscribeRealtimeGreeks(sub.Value.Key, sub.Value.Value);
+                    }
+                    else
+                    {
+                        _client.SubscribeRealtime(sub.Value.Key, sub.Value.Value, false);
+                    }
                 }
             }
 

@@ -55,6 +55,31 @@ namespace NimbleStream.Tests
         }
 
         [Fact]
+        public void StrikePricesOfAnotherExpiryAreAskedForOnTheirOwn()
+        {
+            var other = AddIn.Cell();
+            var cell = AddIn.Cell();
+
+            AddIn.Excel.Enter(other, "=Nimble_GetStrikePrices(\"NFO\",\"OPTIDX\",\"NIFTY\",\"28NOV2024\",\"CE\")");
+            AddIn.Excel.Enter(cell, "=Nimble_GetStrikePrices(\"NFO\",\"OPTIDX\",\"NIFTY\",\"31OCT2024\",\"CE\")");
+
+            Assert.Equal("24900", AddIn.WaitForCell(cell, v => v != null));
+            Assert.Null(AddIn.Excel[other]);
+        }
+
+        [Fact]
+        public void SnapshotAskedForFromACellWritesItsTable()
+        {
+            var cell = AddIn.Cell();
+            var row = int.Parse(cell.Substring(1)) - 1;
+
+            AddIn.Call(AddIn.Client, "GetSnapshot", "MCX", "CRUDEOIL-I", syraVik.DataStream.PeriodicityType.MINUTE, 5, new ExcelDna.Integration.ExcelReference(row, row, 0, 0));
+
+            Assert.Equal("CRUDEOIL-I", AddIn.WaitForCell(AddIn.Offset(cell, 1, 1), v => v != null));
+            Assert.Equal("Instrument Identifier", AddIn.Excel[AddIn.Offset(cell, 0, 1)]);
+        }
+
+        [Fact]
         public void HistoryValuesAreCandlesOfTheRecordedTicks()
         {
             var cell = AddIn.Cell();
@@ -111,9 +136,75 @@ namespace NimbleStream.Tests
             AddIn.Excel.Enter(lookup, "=Nimble_GetLastQuote(,\"NIFTY-I\")");
             var shown = AddIn.Excel.Enter(rtd, "=Nimble_SubscribeRealtime(\"NFO\",\"\",\"LastTradePrice\")");
 
-            Assert.Equal("ERR", AddIn.Excel[lookup]);
+            Assert.Equal("ERR", AddIn.WaitForCell(lookup, v => v != null));
             Assert.Equal("ERR", shown);
             Assert.Equal("ERR", AddIn.Excel[rtd]);
+        }
+
+        [Fact]
+        public void SubscriptionMadeBeforeItsWindowExistsStillSubscribes()
+        {
+            var cell = AddIn.Cell();
+            var window = AddIn.Get(AddIn.Client, "_subscriptionsForm");
+            object shown;
+
+            AddIn.Set(AddIn.Client, "_subscriptionsForm", null);
+            try
+            {
+                shown = AddIn.Excel.Enter(cell, "=Nimble_SubscribeRealtime(\"NSE\",\"RELIANCE\",\"LastTradePrice\")");
+            }
+            finally
+            {
+                AddIn.Set(AddIn.Client, "_subscriptionsForm", window);
+            }
+
+            Assert.Equal("waiting...", shown);
+            Assert.IsType<double>(AddIn.WaitForCell(cell, v => v is double));
+        }
+
+        [Fact]
+        public void IdentifierWithOneUnderscoreIsListedOnItsOwn()
+        {
+            var cell = AddIn.Cell();
+
+            var shown = AddIn.Excel.Enter(cell, "=Nimble_SubscribeRealtime(\"NFO\",\"NIFTY_I\",\"LastTradePrice\")");
+            var window = (Subscriptions)AddIn.Get(AddIn.Client, "_subscriptionsForm");
+            var tree = (TreeView)Ui.Field(window, "_tvSubscriptions");
+
+            Assert.Equal("waiting...", shown);
+            Assert.True(Ui.OnForm(window, () => tree.Nodes.ContainsKey("Realtime_NIFTY_I")));
+        }
+
+        [Fact]
+        public void SnapshotAndGreeksCellsKeepUpdatingAfterAReconnect()
+        {
+            var snapshot = AddIn.Cell();
+            var greeks = AddIn.Cell();
+            AddIn.Excel.Enter(snapshot, "=Nimble_SubscribeSnapshot(\"MCX\",\"GOLD-I\",\"Minute\",\"1\",\"LastTradeTime\")");
+            AddIn.Excel.Enter(greeks, "=Nimble_SubscribeRealtimeGreeks(\"NFO\",\"52536\",\"Timestamp\")");
+            AddIn.WaitForCell(snapshot, v => v is DateTime);
+            AddIn.WaitForCell(greeks, v => v is DateTime);
+
+            AddIn.Connect();
+            Thread.Sleep(1000);
+            var before = new[] { AddIn.Excel[snapshot], AddIn.Excel[greeks] };
+
+            Assert.NotEqual(before[0], AddIn.WaitForCell(snapshot, v => !v.Equals(before[0])));
+            Assert.NotEqual(before[1], AddIn.WaitForCell(greeks, v => !v.Equals(before[1])));
+        }
+
+        [Fact]
+        public void AddInClosedAndOpenedAgainConnectsAgain()
+        {
+            var addIn = new Main();
+            var cell = AddIn.Cell();
+
+            addIn.AutoClose();
+            addIn.AutoOpen();
+            Ui.WaitFor(() => Ui.Field(AddIn.Client, "_authenticated"), a => (bool)a);
+            AddIn.Excel.Enter(cell, "=Nimble_GetExchanges()");
+
+            Assert.Equal("NFO", AddIn.WaitForCell(cell, v => v != null));
         }
 
         [Theory]

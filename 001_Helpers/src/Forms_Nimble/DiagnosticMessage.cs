@@ -24,11 +24,11 @@ namespace Forms_Nimble
 
         /// <summary>
         /// Callable from any thread. BeginInvoke queues the update and returns without waiting.
-        /// Calls made while the form is disposing are ignored.
+        /// Calls made while or after the form is disposed are ignored.
         /// </summary>
         public void SetMessage(string value)
         {
-            if (!Disposing)
+            if (!Disposing && !IsDisposed)
             {
                 if(InvokeRequired)
                 {

@@ -60,14 +60,14 @@ namespace Forms_Nimble
 
             // Example: exchange "EX", identifier "ABC" gives "EX.ABC.Realtime".
             var namespaceSubscription = String.Join(".", exchange, instrumentIdentifier, Realtime);
-            // An identifier with no underscore becomes a root leaf. Otherwise it needs at least
-            // three parts, or idParts[2] throws. Part 0 is not used for grouping.
+            // An identifier with fewer than three underscore-separated parts becomes a root leaf.
+            // Part 0 is not used for grouping.
             var idParts = instrumentIdentifier.Split('_');
             // The Remove methods find the node by this key, so the format must match. The
             // "Realtime" prefix is also what the status-bar count looks for.
             var nullNamespaceId = $"{Realtime}_{instrumentIdentifier}";
 
-            if (idParts.Length == 1)
+            if (idParts.Length < 3)
             {
                 // Only root nodes are searched. Reusing an existing node makes a repeated add
                 // refresh it instead of duplicating it.
@@ -133,7 +133,7 @@ namespace Forms_Nimble
             // intervals gets two nodes. RemoveSnapshotSubscription must build the same string.
             var nullNamespaceId = $"{Snapshot}_{instrumentIdentifier}_{periodicityType}_{interval}";
 
-            if (idParts.Length == 1)
+            if (idParts.Length < 3)
             {
                 var existingSnapshotSubscription = _tvSubscriptions.Nodes.Find(nullNamespaceId, false)
                                                    .FirstOrDefault() ??
@@ -307,11 +307,11 @@ namespace Forms_Nimble
                 _tvSubscriptions.Nodes.Remove(emptyNode);
             }
 
-            // Only tagged root nodes are counted, so leaves filed under a namespace and field are
-            // not included.
-            txtRtSubscriptions.Text = _tvSubscriptions.Nodes.Cast<TreeNode>().Count(x => x.Tag != null && x.Name.StartsWith(Realtime)).ToString();
-            txtSnapshotSubscriptions.Text = _tvSubscriptions.Nodes.Cast<TreeNode>().Count(x => x.Tag != null && x.Name.StartsWith(Snapshot)).ToString();
-            txtGreeksSubscriptions.Text = _tvSubscriptions.Nodes.Cast<TreeNode>().Count(x => x.Tag != null && x.Name.StartsWith(Greeks)).ToString();
+            // Tagged root nodes and the leaves filed under a namespace and field are counted.
+            var leaves = _tvSubscriptions.Nodes.Cast<TreeNode>().SelectMany(x => x.Tag != null ? new[] { x } : x.Nodes.Cast<TreeNode>().SelectMany(f => f.Nodes.Cast<TreeNode>())).ToList();
+            txtRtSubscriptions.Text = leaves.Count(x => x.Tag != null && x.Name.StartsWith(Realtime)).ToString();
+            txtSnapshotSubscriptions.Text = leaves.Count(x => x.Tag != null && x.Name.StartsWith(Snapshot)).ToString();
+            txtGreeksSubscriptions.Text = leaves.Count(x => x.Tag != null && x.Name.StartsWith(Greeks)).ToString();
         }
 
         /// <summary>
