@@ -137,7 +137,7 @@ namespace NimbleStream.Tests
             form.Run("GetLastQuoteShort", new[] { "received LastQuoteShortResult" }, "instrumentIdentifier=INFY-EQ", "exchange=NSE", "isShortidentifier=true");
             form.Run("GetExchanges", new[] { "received ExchangesResult" });
 
-            Assert.Single(form.Log.Substring(start).Split('\n').Where(line => line.EndsWith("received LastQuoteShortResult\r")));
+            Assert.Single(form.Log.Substring(start).Split('\n'), line => line.EndsWith("received LastQuoteShortResult\r"));
         }
 
         [Fact]
