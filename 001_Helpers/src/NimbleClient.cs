@@ -2306,9 +2306,9 @@ internal sealed class NimbleClient
                 {
                     // Each entry is replayed through the Subscribe method that added it; the key
                     // tells which, and a snapshot key ends with its periodicity and interval.
-                    var parts = sub.Key.Split('-');
                     if ( sub.Key.StartsWith("SUBSCRIBESNAPSHOT-") )
                     {
+                        var parts = sub.Key.Split('-');
                         _client.SubscribeSnapshot(
                             sub.Value.Key,
                             sub.Value.Value,
