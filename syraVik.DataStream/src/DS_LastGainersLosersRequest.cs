@@ -40,12 +40,12 @@ namespace syraVik.DataStream
         {
             
             // Only Exchange and Count are read from the body. Delay stays at 0 after decoding.
-            var value1 = Factory.GetPacketBody(this.MsgID, value, AES_key, compress: true);
-            if (value1 == null)
+            var body = Factory.GetPacketBody(this.MsgID, value, AES_key, compress: true);
+            if (body == null)
                 return;
             
 
-            var bytesReader = new BytesReader(value1);
+            var bytesReader = new BytesReader(body);
 
             this.Exchange = bytesReader.GetString();
 

@@ -26,16 +26,16 @@ namespace syraVik.DataStream
         {
             
             // Decoding must use the same AES key and the compressed setting that GetBytes used.
-            var value1 = Factory.GetPacketBody(this.MsgID, value, AES_key, compress: true);
-            if (value1 == null)
+            var body = Factory.GetPacketBody(this.MsgID, value, AES_key, compress: true);
+            if (body == null)
                 return;
             
 
-            var packages = Factory.GetBlockPackages(value1);
+            var packages = Factory.GetBlockPackages(body);
 
             // The echoed request is decoded without an AES key. It is read as a plain packet.
             if (packages.Count > 0)
-                this.Request = new DS_LastGainersLosersRequest(packages[0].ToArray());
+                this.Request = new DS_LastGainersLosersRequest(packages[0]);
             if (packages.Count > 1)
                 this.Result = Factory.GetBlockPackages(packages[1]).Select(itm => new DS_LastQuoteResult(itm));
             else

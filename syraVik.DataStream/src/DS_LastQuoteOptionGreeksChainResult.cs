@@ -50,22 +50,21 @@ namespace syraVik.DataStream
         public DS_LastQuoteOptionGreeksChainResult(byte[] value, byte[] AES_key = null)
         {
             
-            var value1 = Factory.GetPacketBody(this.MsgID, value, compress: true);
-            if (value1 == null)
+            var body = Factory.GetPacketBody(this.MsgID, value, compress: true);
+            if (body == null)
                 return;
             
 
-            var byteCollection1 = Factory.GetBlockPackages(value1);
-            if (byteCollection1.Count > 0)
-                RequestRef = new DS_StringType(byteCollection1[0]);
+            var packages = Factory.GetBlockPackages(body);
+            if (packages.Count > 0)
+                RequestRef = new DS_StringType(packages[0]);
             // Result is created before the block-count check. A response that has a reference but
             // no rows still yields an empty list rather than null.
             this.Result = new List<DS_OptionGreeksChainWithQuoteResult>();
-            if (byteCollection1.Count <= 1)
+            if (packages.Count <= 1)
                 return;
-            var byteCollection2 = Factory.GetBlockPackages(byteCollection1[1]);
-            foreach (var bytes in byteCollection2)
-                this.Result.Add(new DS_OptionGreeksChainWithQuoteResult(bytes));
+            foreach (var row in Factory.GetBlockPackages(packages[1]))
+                this.Result.Add(new DS_OptionGreeksChainWithQuoteResult(row));
             
         }
 

@@ -120,12 +120,12 @@ namespace syraVik.DataStream
             
             // A null body makes the constructor return early. Every property then keeps its
             // default value (null strings, zero numbers, DateTime.MinValue).
-            var value1 = Factory.GetPacketBody(this.MsgID, value);
-            if (value1 == null)
+            var body = Factory.GetPacketBody(this.MsgID, value);
+            if (body == null)
                 return;
             
 
-            var bytesReader = new BytesReader(value1);
+            var bytesReader = new BytesReader(body);
 
             this.Exchange = bytesReader.GetString();
 

@@ -125,23 +125,23 @@ namespace syraVik.DataStream
                 // A key that cannot be parsed yields an empty array rather than an exception.
                 return allEncryptedData.ToArray();
             }
-            int maxLength = rsa.GetMaxDecriptedDataSize(false);
+            int maxLength = rsa.GetMaxDecryptedDataSize(false);
             int offset = 0;
             int inputLen = data.Length;
             while (offset < inputLen)
             {
-                byte[] temp = new byte[((inputLen - offset) <= maxLength) ? (inputLen - offset) : maxLength];
-                Buffer.BlockCopy(data, offset, temp, 0, temp.Length);
+                byte[] chunk = new byte[((inputLen - offset) <= maxLength) ? (inputLen - offset) : maxLength];
+                Buffer.BlockCopy(data, offset, chunk, 0, chunk.Length);
                 try
                 {
-                    allEncryptedData.AddRange(rsa.Encrypt(temp, false));
+                    allEncryptedData.AddRange(rsa.Encrypt(chunk, false));
                 }
                 catch
                 {
                     // If a chunk fails, only the chunks already encrypted are returned.
                     return allEncryptedData.ToArray();
                 }
-                offset += temp.Length;
+                offset += chunk.Length;
             }
 
             return allEncryptedData.ToArray();
@@ -153,7 +153,7 @@ namespace syraVik.DataStream
         /// </summary>
         public static byte[] RsaDecryption(string key, byte[] data)
         {
-            List<byte> allEncryptedData = new List<byte>();
+            List<byte> allDecryptedData = new List<byte>();
             var rsa = new RSACrypt.Crypto.RsaManaged();
             try
             {
@@ -161,26 +161,26 @@ namespace syraVik.DataStream
             }
             catch
             {
-                return allEncryptedData.ToArray();
+                return allDecryptedData.ToArray();
             }
-            int maxLength = rsa.GetMaxEncriptedDataSize();
+            int maxLength = rsa.GetMaxEncryptedDataSize();
             int inputLen = data.Length;
             int offset = 0;
             while (offset < inputLen)
             {
-                byte[] temp = new byte[(inputLen < maxLength) ? inputLen : maxLength];
+                byte[] chunk = new byte[(inputLen < maxLength) ? inputLen : maxLength];
                 try
                 {
-                    Buffer.BlockCopy(data, offset, temp, 0, temp.Length);
-                    allEncryptedData.AddRange(rsa.Decrypt(temp, false));
+                    Buffer.BlockCopy(data, offset, chunk, 0, chunk.Length);
+                    allDecryptedData.AddRange(rsa.Decrypt(chunk, false));
                 }
                 catch
                 {
-                    return allEncryptedData.ToArray();
+                    return allDecryptedData.ToArray();
                 }
-                offset += temp.Length;
+                offset += chunk.Length;
             }
-            return allEncryptedData.ToArray();
+            return allDecryptedData.ToArray();
         }
     }
 }

@@ -39,15 +39,15 @@ namespace RSACrypt.Crypto
         /// Largest plaintext one block takes: the key size in bytes less the padding (11 bytes for
         /// PKCS#1, 42 for OAEP).
         /// </summary>
-        public int GetMaxDecriptedDataSize(bool oaep)
+        public int GetMaxDecryptedDataSize(bool oaep)
         {
-            return GetMaxEncriptedDataSize() - (oaep ? 42 : 11);
+            return GetMaxEncryptedDataSize() - (oaep ? 42 : 11);
         }
 
         /// <summary>
         /// Size of one encrypted block, the key size in bytes.
         /// </summary>
-        public int GetMaxEncriptedDataSize()
+        public int GetMaxEncryptedDataSize()
         {
             return _rsa.KeySize / 8;
         }
