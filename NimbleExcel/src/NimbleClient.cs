@@ -35,7 +35,7 @@ internal sealed class NimbleClient
 
     private ILicenseTransfer _licTransfer;
 
-    private IDiagnosticMessage _dignoDialog;
+    private IDiagnosticMessage _diagnosticDialog;
 
     private Action _registerAction;
 
@@ -300,12 +300,10 @@ internal sealed class NimbleClient
     /// </summary>
     public void GetLastQuoteArray(string exchange, List<string> instrumentIdentifiers, ExcelReference asyncHandle)
     {
-        var tempKey = string.Empty;
+        var identifiersKey = string.Empty;
         if ( instrumentIdentifiers is not null && instrumentIdentifiers.Count > 0 )
         {
-            tempKey = string.Join(
-                " ",
-                instrumentIdentifiers.Select(c => c));
+            identifiersKey = string.Join(" ", instrumentIdentifiers);
         }
 
         var key = string.Format(
@@ -313,7 +311,7 @@ internal sealed class NimbleClient
             "{0}-{1}-{2}",
             "GetLastQuoteArray",
             exchange,
-            tempKey).ToUpper();
+            identifiersKey).ToUpper();
         
         Action reqAction = delegate
         {
@@ -370,12 +368,10 @@ internal sealed class NimbleClient
     /// </summary>
     public void GetLastQuoteArrayOptionGreeks(string exchange, List<string> tokens, ExcelReference asyncHandle)
     {
-        var tempKey = string.Empty;
+        var tokensKey = string.Empty;
         if ( tokens is not null && tokens.Count > 0 )
         {
-            tempKey = string.Join(
-                " ",
-                tokens.Select(c => c));
+            tokensKey = string.Join(" ", tokens);
         }
         
         var key = string.Format(
@@ -383,7 +379,7 @@ internal sealed class NimbleClient
             "{0}-{1}-{2}",
             "GetLastQuoteArrayOptionGreeks",
             exchange,
-            tempKey).ToUpper();
+            tokensKey).ToUpper();
 
         Action reqAction = delegate
         {
@@ -418,7 +414,7 @@ internal sealed class NimbleClient
     }
     
     /// <summary>
-    /// An unrecognised periodicity leaves prdst at the enum's default value. The key uses the
+    /// An unrecognised periodicity leaves historyType at the enum's default value. The key uses the
     /// parsed value, so both results key the same way the history events rebuild it from the
     /// request.
     /// </summary>
@@ -431,8 +427,8 @@ internal sealed class NimbleClient
         bool isShortIdentifier,
         ExcelReference asyncHandle)
     {
-        HistoryType prdst;
-        Enum.TryParse(periodicity, true, out prdst);
+        HistoryType historyType;
+        Enum.TryParse(periodicity, true, out historyType);
 
         var key = string.Format(
             CultureInfo.InvariantCulture,
@@ -440,13 +436,13 @@ internal sealed class NimbleClient
             "GetHistory",
             exchange,
             instrumentIdentifier,
-            prdst,
+            historyType,
             period,
             max).ToUpper();
 
         Action reqAction = () =>
         {
-            _client.GetHistory(exchange, instrumentIdentifier, prdst, period, max, null, null, null, isShortIdentifier);
+            _client.GetHistory(exchange, instrumentIdentifier, historyType, period, max, null, null, null, isShortIdentifier);
         };
         InsertPending(key, asyncHandle, reqAction);
     }
@@ -564,13 +560,13 @@ internal sealed class NimbleClient
         periodicityString = periodicityString.ToUpper();
         var value = "waiting...";
 
-        PeriodicityType prdt;
-        int prd;
+        PeriodicityType periodicity;
+        int interval;
 
         if ( string.IsNullOrEmpty(exchange)
              || string.IsNullOrEmpty(instrumentIdentifier)
-             || !Enum.TryParse(periodicityString, out prdt)
-             || !int.TryParse(intervalString, out prd) )
+             || !Enum.TryParse(periodicityString, out periodicity)
+             || !int.TryParse(intervalString, out interval) )
         {
             value = "ERR";
         }
@@ -606,9 +602,9 @@ internal sealed class NimbleClient
             }
 
             // The snapshot answer reaches subscribers through OnSnapshotResult.
-            GetSnapshot(exchange, instrumentIdentifier, prdt, prd, null);
-            _client.SubscribeSnapshot(exchange, instrumentIdentifier, prdt, prd);
-            _subscriptionsForm?.AddSnapshotSubscription(exchange, instrumentIdentifier, prdt, prd);
+            GetSnapshot(exchange, instrumentIdentifier, periodicity, interval, null);
+            _client.SubscribeSnapshot(exchange, instrumentIdentifier, periodicity, interval);
+            _subscriptionsForm?.AddSnapshotSubscription(exchange, instrumentIdentifier, periodicity, interval);
         }
 
         return value;
@@ -877,7 +873,7 @@ internal sealed class NimbleClient
     /// </summary>
     internal void ShowDiagnosticMessage(string value)
     {
-        if ( _dignoDialog == null || _dignoDialog.IsDisposed || _dignoDialog.Disposing )
+        if ( _diagnosticDialog == null || _diagnosticDialog.IsDisposed || _diagnosticDialog.Disposing )
         {
             ThreadPool.QueueUserWorkItem(_ =>
             {
@@ -885,14 +881,14 @@ internal sealed class NimbleClient
                 // Disposed once closed, so the next message opens a new window.
                 using ( var dialog = UiHelper.GetDiagnosticMessageForm(value) )
                 {
-                    _dignoDialog = dialog;
+                    _diagnosticDialog = dialog;
                     dialog.ShowDialog();
                 }
             });
         }
         else
         {
-            _dignoDialog.SetMessage(value);
+            _diagnosticDialog.SetMessage(value);
         }
     }
 
@@ -1494,7 +1490,7 @@ internal sealed class NimbleClient
             return;
         }
         
-        var tempKey = string.Join(
+        var identifiersKey = string.Join(
             " ",
             value.Result.Select(x => x.InstrumentIdentifier));
         
@@ -1503,7 +1499,7 @@ internal sealed class NimbleClient
             "{0}-{1}-{2}",
             "GetLastQuoteArray",
             value.Result.First().Exchange,
-            tempKey).ToUpper();
+            identifiersKey).ToUpper();
         
         var pending = ExtractPending(key);
         if ( pending == null )
@@ -1681,7 +1677,7 @@ internal sealed class NimbleClient
             return;
         }
         
-        var tempKey = string.Join(
+        var tokensKey = string.Join(
             " ",
             value.Result.Select(x => x.Token));
         
@@ -1690,7 +1686,7 @@ internal sealed class NimbleClient
             "{0}-{1}-{2}",
             "GetLastQuoteArrayOptionGreeks",
             value.Result.First().Exchange,
-            tempKey).ToUpper();
+            tokensKey).ToUpper();
         
         var pending = ExtractPending(key);
         if ( pending == null )
@@ -2109,7 +2105,7 @@ internal sealed class NimbleClient
         }
         
         var request = value.Request;
-        var rkey = string.Format(
+        var key = string.Format(
             CultureInfo.InvariantCulture,
             "{0}-{1}-{2}-{3}-{4}",
             "GetExchangeSnapshots",
@@ -2118,8 +2114,8 @@ internal sealed class NimbleClient
             request.Period,
             request.InstrumentType).ToUpper();
 
-        var rpending = ExtractPending(rkey);
-        if ( rpending == null )
+        var pending = ExtractPending(key);
+        if ( pending == null )
         {
             return;
         }
@@ -2152,7 +2148,7 @@ internal sealed class NimbleClient
             i++;
         }
 
-        ShareData(rpending, values);
+        ShareData(pending, values);
     }
 
     private void OnExchangesResult(object sender, DS_ExchangesResult value)
@@ -2402,7 +2398,7 @@ internal sealed class NimbleClient
                     break;
                 case "Snapshot":
                     periodicityString = parts[3];
-                    var strInterval = parts[4];
+                    var intervalString = parts[4];
 
                     key = string.Format(
                         CultureInfo.InvariantCulture,
@@ -2411,14 +2407,14 @@ internal sealed class NimbleClient
                         exchange,
                         instrumentIdentifier,
                         periodicityString,
-                        strInterval).ToUpper();
+                        intervalString).ToUpper();
 
-                    var unsubs2 = false;
+                    var snapshotUnsubs = false;
                     lock ( _locker )
                     {
                         if ( _dataSubscribers.ContainsKey(key) )
                         {
-                            unsubs2 = true;
+                            snapshotUnsubs = true;
                         }
 
                         _dataSubscribers.Remove(key);
@@ -2429,27 +2425,27 @@ internal sealed class NimbleClient
                         }
                     }
 
-                    if ( unsubs2 )
+                    if ( snapshotUnsubs )
                     {
                         // A periodicity other than these three names falls back to MINUTE, and a
                         // non-numeric interval makes int.Parse throw.
-                        PeriodicityType prdt = PeriodicityType.MINUTE;
-                        var prd = int.Parse(strInterval);
+                        PeriodicityType periodicity = PeriodicityType.MINUTE;
+                        var interval = int.Parse(intervalString);
                         switch ( periodicityString )
                         {
                             case "MINUTE":
-                                prdt = PeriodicityType.MINUTE;
+                                periodicity = PeriodicityType.MINUTE;
                                 break;
                             case "HOUR":
-                                prdt = PeriodicityType.HOUR;
+                                periodicity = PeriodicityType.HOUR;
                                 break;
                             case "DAY":
-                                prdt = PeriodicityType.DAY;
+                                periodicity = PeriodicityType.DAY;
                                 break;
                         }
 
-                        _client.SubscribeSnapshot(exchange, instrumentIdentifier, prdt, prd, true);
-                        _subscriptionsForm?.RemoveSnapshotSubscription(instrumentIdentifier, prdt, prd);
+                        _client.SubscribeSnapshot(exchange, instrumentIdentifier, periodicity, interval, true);
+                        _subscriptionsForm?.RemoveSnapshotSubscription(instrumentIdentifier, periodicity, interval);
                     }
 
                     break;

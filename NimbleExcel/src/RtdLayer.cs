@@ -84,19 +84,19 @@ public sealed class RtdLayer : ExcelRtdServer
     }
 
     /// <summary>
-    /// main_key must equal the first five formula arguments joined by '-', as ConnectData builds
+    /// mainKey must equal the first five formula arguments joined by '-', as ConnectData builds
     /// them, or no snapshot cell will match.
     /// </summary>
-    public void UpdateRealtimeSnapshotResult(DS_RealtimeSnapshotResult value, string main_key)
+    public void UpdateRealtimeSnapshotResult(DS_RealtimeSnapshotResult value, string mainKey)
     {
         // As with realtime, | pushes all seven fields every time.
-        var success = UpdateData(string.Format(CultureInfo.InvariantCulture, "{0}-{1}", main_key, SnapshotFields.TradedQty), value.TradedQty) |
-                      UpdateData(string.Format(CultureInfo.InvariantCulture, "{0}-{1}", main_key, SnapshotFields.Close), value.Close) |
-                      UpdateData(string.Format(CultureInfo.InvariantCulture, "{0}-{1}", main_key, SnapshotFields.High), value.High) |
-                      UpdateData(string.Format(CultureInfo.InvariantCulture, "{0}-{1}", main_key, SnapshotFields.LastTradeTime), value.LastTradeTime) |
-                      UpdateData(string.Format(CultureInfo.InvariantCulture, "{0}-{1}", main_key, SnapshotFields.Low), value.Low) |
-                      UpdateData(string.Format(CultureInfo.InvariantCulture, "{0}-{1}", main_key, SnapshotFields.Open), value.Open) |
-                      UpdateData(string.Format(CultureInfo.InvariantCulture, "{0}-{1}", main_key, SnapshotFields.OpenInterest), value.OpenInterest);
+        var success = UpdateData(string.Format(CultureInfo.InvariantCulture, "{0}-{1}", mainKey, SnapshotFields.TradedQty), value.TradedQty) |
+                      UpdateData(string.Format(CultureInfo.InvariantCulture, "{0}-{1}", mainKey, SnapshotFields.Close), value.Close) |
+                      UpdateData(string.Format(CultureInfo.InvariantCulture, "{0}-{1}", mainKey, SnapshotFields.High), value.High) |
+                      UpdateData(string.Format(CultureInfo.InvariantCulture, "{0}-{1}", mainKey, SnapshotFields.LastTradeTime), value.LastTradeTime) |
+                      UpdateData(string.Format(CultureInfo.InvariantCulture, "{0}-{1}", mainKey, SnapshotFields.Low), value.Low) |
+                      UpdateData(string.Format(CultureInfo.InvariantCulture, "{0}-{1}", mainKey, SnapshotFields.Open), value.Open) |
+                      UpdateData(string.Format(CultureInfo.InvariantCulture, "{0}-{1}", mainKey, SnapshotFields.OpenInterest), value.OpenInterest);
 
         if (!success)
         {
@@ -163,7 +163,7 @@ public sealed class RtdLayer : ExcelRtdServer
                 var subscribeRealtimeKey = string.Format(CultureInfo.InvariantCulture, "{0}-{1}-{2}-{3}", args[0], args[1], args[2], args[3]);
                 // The topic is registered before subscribing. Otherwise an update arriving during
                 // the subscribe call would find no cell and trigger an unsubscribe.
-                this.InsetrtTopic(subscribeRealtimeKey, topic);
+                this.InsertTopic(subscribeRealtimeKey, topic);
 
                 var subscribeRealtimeResponse = Main.ClientLayer.SubscribeRealtime(args[1], args[2], this);
 
@@ -176,7 +176,7 @@ public sealed class RtdLayer : ExcelRtdServer
                 // The key uses six arguments, but only args[1] to args[4] go to the subscription.
                 // args[5] is the field.
                 var subscribeSnapshotKey = string.Format(CultureInfo.InvariantCulture, "{0}-{1}-{2}-{3}-{4}-{5}", args[0], args[1], args[2], args[3], args[4], args[5]);
-                this.InsetrtTopic(subscribeSnapshotKey, topic);
+                this.InsertTopic(subscribeSnapshotKey, topic);
 
                 var subscribeSnapshotResponse = Main.ClientLayer.SubscribeSnapshot(args[1], args[2], args[3], args[4], this);
 
@@ -185,7 +185,7 @@ public sealed class RtdLayer : ExcelRtdServer
 
             case "SubscribeRealtimeGreeks":
                 var subscribeRealtimeGreeksKey = string.Format(CultureInfo.InvariantCulture, "{0}-{1}-{2}-{3}", args[0], args[1], args[2], args[3]);
-                this.InsetrtTopic(subscribeRealtimeGreeksKey, topic);
+                this.InsertTopic(subscribeRealtimeGreeksKey, topic);
 
                 var subscribeRealtimeGreeksResponse = Main.ClientLayer.SubscribeRealtimeGreeks(args[1], args[2], this);
 
@@ -194,7 +194,7 @@ public sealed class RtdLayer : ExcelRtdServer
 
             case "GetLastExchangesMessage":
                 var getLastExchangesMessageKey = string.Format(CultureInfo.InvariantCulture, "{0}-{1}", args[0], args[1]);
-                this.InsetrtTopic(getLastExchangesMessageKey, topic);
+                this.InsertTopic(getLastExchangesMessageKey, topic);
 
                 var getLastExchangesMessageResponse = Main.ClientLayer.GetLastExchangesMessage(args[1], this);
 
@@ -203,7 +203,7 @@ public sealed class RtdLayer : ExcelRtdServer
 
             case "GetLastMarketMessage":
                 var getLastMarketMessageKey = string.Format(CultureInfo.InvariantCulture, "{0}-{1}", args[0], args[1]);
-                this.InsetrtTopic(getLastMarketMessageKey, topic);
+                this.InsertTopic(getLastMarketMessageKey, topic);
 
                 var getLastMarketMessageResponse = Main.ClientLayer.GetLastMarketMessage(args[1], this);
 
@@ -235,7 +235,7 @@ public sealed class RtdLayer : ExcelRtdServer
     /// <summary>
     /// Upper-cases the key and appends the topic. One key can gather many cells.
     /// </summary>
-    private void InsetrtTopic(string key, Topic value)
+    private void InsertTopic(string key, Topic value)
     {
         key = key.ToUpper();
 

@@ -139,7 +139,7 @@ namespace NimbleStream.Tests
             var license = AddIn.License(AddIn.Client);
             var endPoint = license.EndPoint;
             // The next message opens a new window once the last one is closed and disposed.
-            Ui.WaitFor(() => new[] { AddIn.Get(AddIn.Client, "_dignoDialog") as Form }, d => d[0] == null || d[0].IsDisposed);
+            Ui.WaitFor(() => new[] { AddIn.Get(AddIn.Client, "_diagnosticDialog") as Form }, d => d[0] == null || d[0].IsDisposed);
 
             license.EndPoint = "127.0.0.1:" + StandInServer.FreePort();
             AddIn.Call(AddIn.Client, "Connect");
