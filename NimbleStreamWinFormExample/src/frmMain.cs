@@ -14,7 +14,7 @@ namespace NimbleStreamWinFormExample
     public partial class frmMain : Form
     {
         /// <summary>
-        /// This nested type has the same name as a type in nimbleStream.DataStream. Inside frmMain,
+        /// This nested type has the same name as a type in syraVik.DataStream. Inside frmMain,
         /// the unqualified name resolves to this nested class.
         /// </summary>
         public class DS_LastQuoteOptionGreeksResult
@@ -127,7 +127,7 @@ namespace NimbleStreamWinFormExample
             {
                 _client.BeginConnect -= client_BeginConnect;
                 _client.ConnectFailed -= client_ConnectFailed;
-                _client.Reconnecting -= client_Reconnecting; ;
+                _client.Reconnecting -= client_Reconnecting;
                 _client.ConnectComple -= client_ConnectComple;
                 _client.AuthenticateResult -= client_AuthenticateResult;
                 _client.RequestErrorResult -= client_RequestErrorResult;
@@ -137,8 +137,8 @@ namespace NimbleStreamWinFormExample
                 _client.HistoryOHLCResult -= client_HistoryOHLCResult;
                 _client.HistoryTickResult -= client_HistoryTickResult;
 
-                _client.InstrumentsResult -= client_InstrumentsResult; ;
-                _client.InstrumentsOnSearchResult -= client_InstrumentsOnSearch; ;
+                _client.InstrumentsResult -= client_InstrumentsResult;
+                _client.InstrumentsOnSearchResult -= client_InstrumentsOnSearch;
 
                 _client.LastQuoteResult -= client_LastQuoteResult;
                 _client.LastQuoteShortResult -= client_LastQuoteShortResult;
@@ -248,14 +248,12 @@ namespace NimbleStreamWinFormExample
         {
             UpdateLog("received ExpiryDatesResult", true);
             UpdateLog("\tExpiryDates\t", false);
-            var ss = string.Empty;
-            var count = 0;
+            var rows = string.Empty;
             foreach (var p in value.Result)
             {
-                count++;
-                ss += string.Format("\t{0}\t\t\r\n", p.Value);
+                rows += string.Format("\t{0}\t\t\r\n", p.Value);
             }
-            UpdateLog(ss, false);
+            UpdateLog(rows, false);
         }
         /// <summary>
         /// Result events can be raised off the UI thread, so the call is sent back through Invoke
@@ -312,14 +310,12 @@ namespace NimbleStreamWinFormExample
         {
             UpdateLog("received StrikePricesResult", true);
             UpdateLog("\tStrikes\t", false);
-            var ss = string.Empty;
-            var count = 0;
+            var rows = string.Empty;
             foreach (var p in value.Result)
             {
-                count++;
-                ss += string.Format("\t{0}\t\t\r\n", p.Value);
+                rows += string.Format("\t{0}\t\t\r\n", p.Value);
             }
-            UpdateLog(ss, false);
+            UpdateLog(rows, false);
         }
 
         /// <summary>
@@ -329,14 +325,12 @@ namespace NimbleStreamWinFormExample
         {
             UpdateLog("received ProductsResult", true);
             UpdateLog("\tProduct\t", false);
-            var ss = string.Empty;
-            var count = 0;
+            var rows = string.Empty;
             foreach (var p in value.Result)
             {
-                count++;
-                ss += string.Format("\t{0}\t\t\r\n", p.Value);
+                rows += string.Format("\t{0}\t\t\r\n", p.Value);
             }
-            UpdateLog(ss, false);
+            UpdateLog(rows, false);
         }
 
         /// <summary>
@@ -346,10 +340,10 @@ namespace NimbleStreamWinFormExample
         {
             UpdateLog("received InstrumentTypesResult", true);
             UpdateLog("\tInstrumentType\t", false);
-            var ss = string.Empty;
+            var rows = string.Empty;
             foreach (var p in value.Result)
-                ss += string.Format("\t{0}\t\t\r\n", p.Value);
-            UpdateLog(ss, false);
+                rows += string.Format("\t{0}\t\t\r\n", p.Value);
+            UpdateLog(rows, false);
         }
 
         /// <summary>
@@ -359,10 +353,10 @@ namespace NimbleStreamWinFormExample
         {
             UpdateLog("received SnapshotResult", true);
             UpdateLog("\tExch.\tInstr.\tLTT\tOpen\tHigh\tLow\tClose\tQty\tOp.In.", false);
-            var ss = string.Empty;
+            var rows = string.Empty;
             foreach (var v in value.Result)
-                ss += $"\t{v.Exchange}\t{v.InstrumentIdentifier}\t{v.LastTradeTime}\t{v.Open}\t{v.High}\t{v.Low}\t{v.Close}\t{v.TradedQty}\t{v.OpenInterest}\r\n";
-            UpdateLog(ss, false);
+                rows += $"\t{v.Exchange}\t{v.InstrumentIdentifier}\t{v.LastTradeTime}\t{v.Open}\t{v.High}\t{v.Low}\t{v.Close}\t{v.TradedQty}\t{v.OpenInterest}\r\n";
+            UpdateLog(rows, false);
         }
 
         /// <summary>
@@ -375,19 +369,19 @@ namespace NimbleStreamWinFormExample
             var group = value.Result.FirstOrDefault();
             if (group == null)
                 return;
-            var ss = string.Empty;
+            var rows = string.Empty;
             var count = 0;
             foreach (var v in group.Result)
             {
                 count++;
                 if (count > _maxArray)
                 {
-                    ss += string.Format("\r\n...Reflected {0} elementd. Total count {1}...", _maxArray, group.Result.Count);
+                    rows += string.Format("\r\n...Reflected {0} elementd. Total count {1}...", _maxArray, group.Result.Count);
                     break;
                 }
-                ss += $"\t{v.Exchange}\t{v.InstrumentIdentifier}\t{v.LastTradeTime}\t{v.Open}\t{v.High}\t{v.Low}\t{v.Close}\t{v.TradedQty}\t{v.OpenInterest}\r\n";
+                rows += $"\t{v.Exchange}\t{v.InstrumentIdentifier}\t{v.LastTradeTime}\t{v.Open}\t{v.High}\t{v.Low}\t{v.Close}\t{v.TradedQty}\t{v.OpenInterest}\r\n";
             }
-            UpdateLog(ss, false);
+            UpdateLog(rows, false);
         }
 
         private void client_LastQuoteShortWithCloseResult(object sender, DS_LastQuoteShortWithCloseResult value)
@@ -401,7 +395,7 @@ namespace NimbleStreamWinFormExample
         {
             UpdateLog("received LastQuoteArrayShortWithCloseResult", true);
             UpdateLog("\tInstrumentIdentifier\tLastTradeTime\tBuyPrice\tClose\tLastTradePrice\tSellPrice", false);
-            var ss = string.Empty;
+            var rows = string.Empty;
             var count = 0;
             foreach (var p in value.Result)
             {
@@ -410,31 +404,31 @@ namespace NimbleStreamWinFormExample
                 // comes from a second enumeration of Result.
                 if (count > _maxArray)
                 {
-                    ss += string.Format("\r\n...Reflected {0} elementd. Total count {1}...", _maxArray, value.Result.Count());
+                    rows += string.Format("\r\n...Reflected {0} elementd. Total count {1}...", _maxArray, value.Result.Count());
                     break;
                 }
-                ss += $"\t{p.InstrumentIdentifier}\t{p.LastTradeTime}\t{p.BuyPrice}\t{p.Close}\t{p.LastTradePrice}\t{p.SellPrice}\r\n";
+                rows += $"\t{p.InstrumentIdentifier}\t{p.LastTradeTime}\t{p.BuyPrice}\t{p.Close}\t{p.LastTradePrice}\t{p.SellPrice}\r\n";
             }
-            UpdateLog(ss, false);
+            UpdateLog(rows, false);
         }
 
         private void client_LastQuoteArrayShortResult(object sender, DS_LastQuoteArrayShortResult value)
         {
             UpdateLog("received LastQuoteArrayShortResult", true);
             UpdateLog("\tInstrumentIdentifier\t\tLastTradeTime\tBuyPrice\tLastTradePrice\tSellPrice", false);
-            var ss = string.Empty;
+            var rows = string.Empty;
             var count = 0;
             foreach (var p in value.Result)
             {
                 count++;
                 if (count > _maxArray)
                 {
-                    ss += string.Format("\r\n...Reflected {0} elementd. Total count {1}...", _maxArray, value.Result.Count());
+                    rows += string.Format("\r\n...Reflected {0} elementd. Total count {1}...", _maxArray, value.Result.Count());
                     break;
                 }
-                ss += $"\t{p.InstrumentIdentifier}\t\t{p.LastTradeTime}\t{p.BuyPrice}\t{p.LastTradePrice}\t\t{p.SellPrice}\r\n";
+                rows += $"\t{p.InstrumentIdentifier}\t\t{p.LastTradeTime}\t{p.BuyPrice}\t{p.LastTradePrice}\t\t{p.SellPrice}\r\n";
             }
-            UpdateLog(ss, false);
+            UpdateLog(rows, false);
 
         }
 
@@ -445,14 +439,12 @@ namespace NimbleStreamWinFormExample
         {
             UpdateLog("received RealtimeOptionChainGreeksResult", true);
             UpdateLog("\tExchange\tInstrumentIdentifier\tLastTradeTime\tAverageTradedPrice\tBuyPrice\tBuyQty", false);
-            var ss = string.Empty;
-            var count = 0;
+            var rows = string.Empty;
             foreach (var p in value.Result)
             {
-                count++;
-                ss += $"\t{p.Exchange}\t{p.InstrumentIdentifier}\t{p.LastTradeTime}\t{p.AverageTradedPrice}\t{p.BuyPrice}\t{p.BuyQty}\r\n";
+                rows += $"\t{p.Exchange}\t{p.InstrumentIdentifier}\t{p.LastTradeTime}\t{p.AverageTradedPrice}\t{p.BuyPrice}\t{p.BuyQty}\r\n";
             }
-            UpdateLog(ss, false);
+            UpdateLog(rows, false);
         }
 
         /// <summary>
@@ -462,14 +454,12 @@ namespace NimbleStreamWinFormExample
         {
             UpdateLog("received LastQuoteArrayOptionGreeksResult", true);
             UpdateLog("\tExchange\tToken\tTimestamp\tIV\tDelta", false);
-            var ss = string.Empty;
-            var count = 0;
+            var rows = string.Empty;
             foreach (var p in value.Result)
             {
-                count++;
-                ss += $"\t{p.Exchange}\t{p.Token}\t{p.Timestamp}\t{p.IV}\t{p.Delta}\r\n";
+                rows += $"\t{p.Exchange}\t{p.Token}\t{p.Timestamp}\t{p.IV}\t{p.Delta}\r\n";
             }
-            UpdateLog(ss, false);
+            UpdateLog(rows, false);
         }
 
         /// <summary>
@@ -480,15 +470,12 @@ namespace NimbleStreamWinFormExample
         {
             UpdateLog("received RealtimeOptionChainResult", true);
             UpdateLog("\tExchange\tInstrumentIdentifier\tLastTradeTime\tAverageTradedPrice\tBuyPrice\tBuyQty", false);
-            var ss = string.Empty;
-            var count = 0;
+            var rows = string.Empty;
             foreach (var v in value.Result)
             {
-                count++;
-
-                ss += $"\t{v.Exchange}\t{v.InstrumentIdentifier}\t{v.LastTradeTime}\t{v.AverageTradedPrice}\t{v.BuyPrice}\t{v.BuyQty}\r\n";
+                rows += $"\t{v.Exchange}\t{v.InstrumentIdentifier}\t{v.LastTradeTime}\t{v.AverageTradedPrice}\t{v.BuyPrice}\t{v.BuyQty}\r\n";
             }
-            UpdateLog(ss, false);
+            UpdateLog(rows, false);
         }
 
         private void client_RealtimeGreeksResult(object sender, DS_RealtimeGreeksResult value)
@@ -706,19 +693,19 @@ namespace NimbleStreamWinFormExample
         {
             UpdateLog("received LastQuoteArrayResult", true);
             UpdateLog("\tInstrumentIdentifier\tLastTradeTime\tLastTradePrice\tLastTradeQty", false);
-            var ss = string.Empty;
+            var rows = string.Empty;
             var count = 0;
             foreach (var p in value.Result)
             {
                 count++;
                 if (count > _maxArray)
                 {
-                    ss += string.Format("\r\n...Reflected {0} elementd. Total count {1}...", _maxArray, value.Result.Count());
+                    rows += string.Format("\r\n...Reflected {0} elementd. Total count {1}...", _maxArray, value.Result.Count());
                     break;
                 }
-                ss += $"\t{p.InstrumentIdentifier}\t{p.LastTradeTime}\t{p.LastTradePrice}\t{p.LastTradeQty}\r\n";
+                rows += $"\t{p.InstrumentIdentifier}\t{p.LastTradeTime}\t{p.LastTradePrice}\t{p.LastTradeQty}\r\n";
             }
-            UpdateLog(ss, false);
+            UpdateLog(rows, false);
         }
 
         /// <summary>
@@ -729,19 +716,19 @@ namespace NimbleStreamWinFormExample
         {
             UpdateLog("received InstrumentsResult", true);
             UpdateLog("\tIdentifier\tName\tProduct\tExpiry", false);
-            var ss = string.Empty;
+            var rows = string.Empty;
             var count = 0;
             foreach (var instr in value.Result)
             {
                 count++;
                 if (count > _maxArray)
                 {
-                    ss += string.Format("\r\n...Reflected {0} elementd. Total count {1}...", _maxArray, value.Result.Count);
+                    rows += string.Format("\r\n...Reflected {0} elementd. Total count {1}...", _maxArray, value.Result.Count);
                     break;
                 }
-                ss += string.Format("\t{0}\t{1}\t{2}\t{3}\r\n", instr.Identifier, instr.Name, instr.Product, instr.Expiry);
+                rows += string.Format("\t{0}\t{1}\t{2}\t{3}\r\n", instr.Identifier, instr.Name, instr.Product, instr.Expiry);
             }
-            UpdateLog(ss, false);
+            UpdateLog(rows, false);
         }
 
         /// <summary>
@@ -751,19 +738,19 @@ namespace NimbleStreamWinFormExample
         {
             UpdateLog("received InstrumentsOnSearchResult", true);
             UpdateLog("\tIdentifier\tName\tProduct\tExpiry", false);
-            var ss = string.Empty;
+            var rows = string.Empty;
             var count = 0;
             foreach (var instr in value.Result)
             {
                 count++;
                 if (count > _maxArray)
                 {
-                    ss += string.Format("\r\n...Reflected {0} elementd. Total count {1}...", _maxArray, value.Result.Count);
+                    rows += string.Format("\r\n...Reflected {0} elementd. Total count {1}...", _maxArray, value.Result.Count);
                     break;
                 }
-                ss += $"\t{instr.Identifier}\t{instr.Name}\t{instr.Product}\t{instr.Expiry}\r\n";
+                rows += $"\t{instr.Identifier}\t{instr.Name}\t{instr.Product}\t{instr.Expiry}\r\n";
             }
-            UpdateLog(ss, false);
+            UpdateLog(rows, false);
         }
 
         /// <summary>
@@ -774,19 +761,19 @@ namespace NimbleStreamWinFormExample
             UpdateLog("received HistoryGreeksResult", true);
             UpdateLog($"\tExchange: {value.Request.Exchange}\r\n\tInstrument: {value.Request.InstrumentIdentifier}", false);
             UpdateLog("\tGamma\tZomma\tCharm\tIVVwap", false);
-            var ss = string.Empty;
+            var rows = string.Empty;
             var count = 0;
             foreach (var row in value.Result)
             {
                 count++;
                 if (count > _maxArray)
                 {
-                    ss += string.Format("\r\n...Reflected {0} elementd. Total count {1}...", _maxArray, value.Result.Count);
+                    rows += string.Format("\r\n...Reflected {0} elementd. Total count {1}...", _maxArray, value.Result.Count);
                     break;
                 }
-                ss += $"\t{row.Gamma}\t{row.Zomma}\t{row.Charm}\t{row.IVVwap}\r\n";
+                rows += $"\t{row.Gamma}\t{row.Zomma}\t{row.Charm}\t{row.IVVwap}\r\n";
             }
-            UpdateLog(ss, false);
+            UpdateLog(rows, false);
         }
 
         private void client_HistoryTickResult(object sender, DS_HistoryTickResult value, string userComment)
@@ -794,20 +781,20 @@ namespace NimbleStreamWinFormExample
             UpdateLog("received HistoryTickResult", true);
             UpdateLog($"\tExchange: {value.Request.Exchange}\r\n\tInstrument: {value.Request.InstrumentIdentifier}", false);
             UpdateLog("\tTimeStamp\tClose\tVolume\tComment", false);
-            var ss = string.Empty;
+            var rows = string.Empty;
             var count = 0;
             foreach (var rec in value.Result)
             {
                 count++;
                 if (count > _maxArray)
                 {
-                    ss += string.Format("\r\n...Reflected {0} elementd. Total count {1}...", _maxArray, value.Result.Count);
+                    rows += string.Format("\r\n...Reflected {0} elementd. Total count {1}...", _maxArray, value.Result.Count);
                     break;
                 }
                 // userComment is the value passed with the event, and it is repeated on every row.
-                ss += $"\t{rec.LastTradeTime}\t{rec.LastTradePrice}\t{rec.TradedQty}\t{userComment}\r\n";
+                rows += $"\t{rec.LastTradeTime}\t{rec.LastTradePrice}\t{rec.TradedQty}\t{userComment}\r\n";
             }
-            UpdateLog(ss, false);
+            UpdateLog(rows, false);
         }
 
         /// <summary>
@@ -821,7 +808,7 @@ namespace NimbleStreamWinFormExample
                 "\tTimeStamp\tOpen\tHigh\tLow\tClose\tVolume\tComment");
             UpdateLog(messageStr, false);
 
-            var ss = new StringBuilder();
+            var rows = new StringBuilder();
             var count = 0;
             foreach (var rec in value.Result)
             {
@@ -830,13 +817,13 @@ namespace NimbleStreamWinFormExample
                 {
                     // A StringBuilder avoids the repeated string copies that += makes in the other
                     // array handlers. The output stays capped at _maxArray rows.
-                    ss.Append($"\r\n...Reflected {_maxArray} elements. Total count {value.Result.Count}...");
+                    rows.Append($"\r\n...Reflected {_maxArray} elements. Total count {value.Result.Count}...");
                     break;
                 }
 
-                ss.Append($"\t{rec.LastTradeTime}\t{rec.Open}\t{rec.High}\t{rec.Low}\t{rec.Close}\t{rec.TradedQty}\t{userComment}\r\n");
+                rows.Append($"\t{rec.LastTradeTime}\t{rec.Open}\t{rec.High}\t{rec.Low}\t{rec.Close}\t{rec.TradedQty}\t{userComment}\r\n");
             }
-            UpdateLog(ss.ToString(), false);
+            UpdateLog(rows.ToString(), false);
         }
 
         /// <summary>

@@ -67,12 +67,12 @@ namespace NimbleStreamWinFormExample.FuncObjects
 
         /// <summary>
         /// Runs the chosen function on the client by matching fun.Name against the FUN_ constants.
-        /// Each paramtrs entry is read by position, so its index must match the order of the
+        /// Each entry of parameters is read by position, so its index must match the order of the
         /// Parameter list built by the Fun method of the same name. Each Current must already hold
         /// a value of the declared Type, because the casts here unbox and do not convert. A boxed
         /// string where an Int32 is expected throws InvalidCastException instead of being parsed.
         /// </summary>
-        public static void ApplyFunction(Client client, ApiFunction fun, List<Parameter> paramtrs)
+        public static void ApplyFunction(Client client, ApiFunction fun, List<Parameter> parameters)
         {
             // A name with no matching case falls through and does nothing, with no error. Adding a
             // new function therefore takes both a builder in InitFunctions and a case here.
@@ -82,13 +82,13 @@ namespace NimbleStreamWinFormExample.FuncObjects
                     // Port is unboxed as Int32, so the Parameter entry must be typed Int32 and
                     // converted before this call. A value of another numeric type such as long
                     // fails the cast.
-                    client.ConnectAsync((String)paramtrs[0].Current, (Int32)paramtrs[1].Current);
+                    client.ConnectAsync((String)parameters[0].Current, (Int32)parameters[1].Current);
                     break;
                 case FUN_DISCONNECT:
                     client.Disconnect();
                     break;
                 case FUN_AUTHENTICATE:
-                    client.Authenticate((string)paramtrs[0].Current);
+                    client.Authenticate((string)parameters[0].Current);
                     break;
                 case FUN_GETEXCHANGES:
                     client.GetExchanges();
@@ -97,63 +97,60 @@ namespace NimbleStreamWinFormExample.FuncObjects
                     // The last argument is always false here and cannot be changed from the form.
                     // The two DateTime? casts accept null, so a blank from or to reaches the
                     // client as null instead of throwing.
-                    client.GetHistory((String)paramtrs[0].Current, (String)paramtrs[1].Current, 
-                        (HistoryType)paramtrs[2].Current, (Int32)paramtrs[3].Current, (Int32)paramtrs[4].Current, (DateTime?)paramtrs[5].Current, (DateTime?)paramtrs[6].Current, (string)paramtrs[7].Current, false);
+                    client.GetHistory((String)parameters[0].Current, (String)parameters[1].Current, 
+                        (HistoryType)parameters[2].Current, (Int32)parameters[3].Current, (Int32)parameters[4].Current, (DateTime?)parameters[5].Current, (DateTime?)parameters[6].Current, (string)parameters[7].Current, false);
                     break;
                 case FUN_GETINSTRUMENTS:
                     // Only the exchange comes from the form. The remaining filters are always
                     // passed as null, the flag as true and the request id as an empty string.
-                    client.GetInstruments((String)paramtrs[0].Current, null, null, null, null, null, true, "");
+                    client.GetInstruments((String)parameters[0].Current, null, null, null, null, null, true, "");
                     break;
                 case FUN_GETLASTEXCHANGESMESSAGE:
                     // The request id is always an empty string, so results from this call cannot
                     // be told apart by id.
-                    client.GetLastExchangesMessage((String)paramtrs[0].Current, "");
+                    client.GetLastExchangesMessage((String)parameters[0].Current, "");
                     break;
                 case FUN_GETLASTMARKETMESSAGE:
                     // Same as above: the request id is fixed to an empty string.
-                    client.GetLastMarketMessage((String)paramtrs[0].Current, "");
+                    client.GetLastMarketMessage((String)parameters[0].Current, "");
                     break;
                 case FUN_GETLASTQUOTE:
-                    client.GetLastQuote((String)paramtrs[0].Current, (String)paramtrs[1].Current, (Boolean)paramtrs[2].Current);
+                    client.GetLastQuote((String)parameters[0].Current, (String)parameters[1].Current, (Boolean)parameters[2].Current);
                     break;
                 case FUN_GETLASTQUOTESHORT:
-                    client.GetLastQuoteShort((String)paramtrs[0].Current, (String)paramtrs[1].Current, (Boolean)paramtrs[2].Current);
+                    client.GetLastQuoteShort((String)parameters[0].Current, (String)parameters[1].Current, (Boolean)parameters[2].Current);
                     break;
                 case FUN_GETLASTQUOTESHORTWITHCLOSE:
-                    client.GetLastQuoteShortWithClose((String)paramtrs[0].Current, (String)paramtrs[1].Current, (Boolean)paramtrs[2].Current);
+                    client.GetLastQuoteShortWithClose((String)parameters[0].Current, (String)parameters[1].Current, (Boolean)parameters[2].Current);
                     break;
                 case FUN_GETLASTQUOTEARRAY:
                     // The comma-separated text becomes a list, e.g. "NIFTY-I,NIFTY-II" gives
                     // ["NIFTY-I", "NIFTY-II"]. Split does not trim, so "NIFTY-I, NIFTY-II" keeps a
                     // leading space on the second entry. An empty string gives a one-element list
                     // holding "", and a null Current throws NullReferenceException.
-                    var inslist = ((String)paramtrs[1].Current).Split(',');
-                    client.GetLastQuoteArray((String)paramtrs[0].Current, inslist.ToList(), (Boolean)paramtrs[2].Current);
+                    client.GetLastQuoteArray((String)parameters[0].Current, ((String)parameters[1].Current).Split(',').ToList(), (Boolean)parameters[2].Current);
                     break;
                 case FUN_GETLASTQUOTEARRAYSHORT:
                     // Split the same way as for GetLastQuoteArray: no trimming, and empty input
                     // gives one empty entry.
-                    var inslist1 = ((String)paramtrs[1].Current).Split(',');
-                    client.GetLastQuoteArrayShort((String)paramtrs[0].Current, inslist1.ToList(), (Boolean)paramtrs[2].Current);
+                    client.GetLastQuoteArrayShort((String)parameters[0].Current, ((String)parameters[1].Current).Split(',').ToList(), (Boolean)parameters[2].Current);
                     break;
                 case FUN_GETLASTQUOTEARRAYSHORTWITHCLOSE:
                     // Split the same way as for GetLastQuoteArray: no trimming, and empty input
                     // gives one empty entry.
-                    var inslist2 = ((String)paramtrs[1].Current).Split(',');
-                    client.GetLastQuoteArrayShortWithClose((String)paramtrs[0].Current, inslist2.ToList(), (Boolean)paramtrs[2].Current);
+                    client.GetLastQuoteArrayShortWithClose((String)parameters[0].Current, ((String)parameters[1].Current).Split(',').ToList(), (Boolean)parameters[2].Current);
                     break;
                 case FUN_GETLIMITATION:
-                    client.GetLimitation((Boolean)paramtrs[0].Current);
+                    client.GetLimitation((Boolean)parameters[0].Current);
                     break;
                 case FUN_SUBSCRIBEREALTIME:
-                    client.SubscribeRealtime((String)paramtrs[0].Current, (String)paramtrs[1].Current, (Boolean)paramtrs[2].Current);
+                    client.SubscribeRealtime((String)parameters[0].Current, (String)parameters[1].Current, (Boolean)parameters[2].Current);
                     break;
                 case FUN_SUBSCRIBESNAPSHOT:
                     // Periodicity is unboxed as PeriodicityType, so the form value must already be
                     // that enum. The text "MINUTE" alone fails the cast.
-                    client.SubscribeSnapshot((String)paramtrs[0].Current, (String)paramtrs[1].Current, 
-                        (PeriodicityType)paramtrs[2].Current, (Int32)paramtrs[3].Current, (Boolean)paramtrs[4].Current);
+                    client.SubscribeSnapshot((String)parameters[0].Current, (String)parameters[1].Current, 
+                        (PeriodicityType)parameters[2].Current, (Int32)parameters[3].Current, (Boolean)parameters[4].Current);
                     break;
                 case FUN_GETSERVERINFO:
                     client.GetServerInfo();
@@ -161,77 +158,75 @@ namespace NimbleStreamWinFormExample.FuncObjects
                 case FUN_GETLASTQUOTEOPTIONCHAIN:
                     // Only exchange and product come from the form. The other three arguments are
                     // always null.
-                    client.GetLastQuoteOptionChain((String)paramtrs[0].Current, (String)paramtrs[1].Current, null, null, null);
+                    client.GetLastQuoteOptionChain((String)parameters[0].Current, (String)parameters[1].Current, null, null, null);
                     break;
                 case FUN_GETLASTQUOTEOPTIONGREEKS:
-                    client.GetLastQuoteOptionGreeks((String)paramtrs[0].Current, (String)paramtrs[1].Current);
+                    client.GetLastQuoteOptionGreeks((String)parameters[0].Current, (String)parameters[1].Current);
                     break;
                 case FUN_GETSNAPSHOT:
                     // Identifiers are split on commas just as for the quote arrays. Index 2 must
                     // hold a PeriodicityType and index 3 an Int32.
-                    var tinst = ((String)paramtrs[1].Current).Split(',');
-                    client.GetSnapshot((String)paramtrs[0].Current, tinst.ToList(), (PeriodicityType)paramtrs[2].Current, (Int32)paramtrs[3].Current, (Boolean)paramtrs[4].Current);
+                    client.GetSnapshot((String)parameters[0].Current, ((String)parameters[1].Current).Split(',').ToList(), (PeriodicityType)parameters[2].Current, (Int32)parameters[3].Current, (Boolean)parameters[4].Current);
                     break;
                 case FUN_GETINSTRUMENTSONSEARCH:
                     // Only exchange and search text come from the form. The filters are always
                     // null, the flag true and the request id empty.
-                    client.GetInstrumentsOnSearch((String)paramtrs[0].Current, (String)paramtrs[1].Current, null, null, null, null, null, true, "");
+                    client.GetInstrumentsOnSearch((String)parameters[0].Current, (String)parameters[1].Current, null, null, null, null, null, true, "");
                     break;
                 case FUN_GETINSTRUMENTTYPES:
-                    client.GetInstrumentTypes((String)paramtrs[0].Current, (String)paramtrs[1].Current);
+                    client.GetInstrumentTypes((String)parameters[0].Current, (String)parameters[1].Current);
                     break;
                 case FUN_GETPRODUCTS:
                     // The third argument is always an empty string.
-                    client.GetProducts((String)paramtrs[0].Current, (String)paramtrs[1].Current, "");
+                    client.GetProducts((String)parameters[0].Current, (String)parameters[1].Current, "");
                     break;
                 case FUN_GETEXPIRYDATES:
-                    client.GetExpiryDates((String)paramtrs[0].Current, (String)paramtrs[1].Current, (string)paramtrs[2].Current, (string)paramtrs[2].Current);
+                    client.GetExpiryDates((String)parameters[0].Current, (String)parameters[1].Current, (string)parameters[2].Current, (string)parameters[2].Current);
                     break;
                 case FUN_GETSTRIKEPRICES:
                     // All five values are passed as strings. The builder's defaults for the
                     // optional ones are a single space, not an empty string, so a default left
                     // untouched reaches the client as " ".
-                    client.GetStrikePrices((String)paramtrs[0].Current, (String)paramtrs[1].Current, (string)paramtrs[2].Current, (string)paramtrs[3].Current, (string)paramtrs[4].Current);
+                    client.GetStrikePrices((String)parameters[0].Current, (String)parameters[1].Current, (string)parameters[2].Current, (string)parameters[3].Current, (string)parameters[4].Current);
                     break;
                 case FUN_GETEXCHANGESNAPSHOT:
                     // Reads seven positional values, indices 0 through 6.
-                    client.GetExchangeSnapshots((String)paramtrs[0].Current, (String)paramtrs[1].Current, (int)paramtrs[2].Current, (string)paramtrs[3].Current, (DateTime?)paramtrs[4].Current, (DateTime?)paramtrs[5].Current,(string)paramtrs[6].Current);
+                    client.GetExchangeSnapshots((String)parameters[0].Current, (String)parameters[1].Current, (int)parameters[2].Current, (string)parameters[3].Current, (DateTime?)parameters[4].Current, (DateTime?)parameters[5].Current,(string)parameters[6].Current);
                     break;
                 case FUN_GETLASTQUOTEARRAYOPTIONGREEKS:
                     // The token text is split on commas into a list, e.g. "1,2" gives ["1", "2"].
                     // The text is cast to String before the split, so index 1 must hold a string.
-                    var Tokenlist = ((String)paramtrs[1].Current).Split(',');
-                    client.GetLastQuoteArrayOptionGreeks((String)paramtrs[0].Current, Tokenlist.ToList());
+                    client.GetLastQuoteArrayOptionGreeks((String)parameters[0].Current, ((String)parameters[1].Current).Split(',').ToList());
                     break;
                 case FUN_GETLASTQUOTEOPTIONGREEKSCHAIN:
-                    client.GetLastQuoteOptionGreeksChain((String)paramtrs[0].Current, (String)paramtrs[1].Current, (string)paramtrs[2].Current, (string)paramtrs[3].Current, (string)paramtrs[4].Current);
+                    client.GetLastQuoteOptionGreeksChain((String)parameters[0].Current, (String)parameters[1].Current, (string)parameters[2].Current, (string)parameters[3].Current, (string)parameters[4].Current);
                     break;
                 case FUN_SUBSCRIBEREALTIMEGREEKS:
-                    client.SubscribeRealtimeGreeks((String)paramtrs[0].Current, (String)paramtrs[1].Current, (Boolean)paramtrs[2].Current);
+                    client.SubscribeRealtimeGreeks((String)parameters[0].Current, (String)parameters[1].Current, (Boolean)parameters[2].Current);
                     break;
                 case FUN_SUBSCRIBEOPTIONCHAIN:
                     // Index 4 is unboxed as Double and index 5 as int. The strike entry must hold
                     // a boxed double; a boxed int or decimal would fail even for a whole number
                     // like 25000.
-                    client.SubscribeRealtimeOptionChain((String)paramtrs[0].Current, (String)paramtrs[1].Current, (string)paramtrs[2].Current, (string)paramtrs[3].Current, (Double)paramtrs[4].Current,(int)paramtrs[5].Current, (Boolean)paramtrs[6].Current);
+                    client.SubscribeRealtimeOptionChain((String)parameters[0].Current, (String)parameters[1].Current, (string)parameters[2].Current, (string)parameters[3].Current, (Double)parameters[4].Current,(int)parameters[5].Current, (Boolean)parameters[6].Current);
                     break;
                 case FUN_SUBSCRIBEOPTIONCHAINGREEKS:
                     // Same positional layout and casts as SubscribeOptionChain.
-                    client.SubscribeRealtimeOptionChainGreeks((String)paramtrs[0].Current, (String)paramtrs[1].Current, (string)paramtrs[2].Current, (string)paramtrs[3].Current, (Double)paramtrs[4].Current, (int)paramtrs[5].Current, (Boolean)paramtrs[6].Current);
+                    client.SubscribeRealtimeOptionChainGreeks((String)parameters[0].Current, (String)parameters[1].Current, (string)parameters[2].Current, (string)parameters[3].Current, (Double)parameters[4].Current, (int)parameters[5].Current, (Boolean)parameters[6].Current);
                     break;
                 case FUN_SUBSCRIBETOPGAINERSLOSERS:
                     // Index 1 is the count as an int, and index 2 is the unsubscribe flag.
-                    client.SubscribeRealtimeGainersLosers((String)paramtrs[0].Current, (int)paramtrs[1].Current, (Boolean)paramtrs[2].Current);
+                    client.SubscribeRealtimeGainersLosers((String)parameters[0].Current, (int)parameters[1].Current, (Boolean)parameters[2].Current);
                     break;
                 case FUN_GETTOPGAINERSLOSERS:
                     // The last argument is always false; this function has no flag on the form.
-                    client.GetGainersLosers((String)paramtrs[0].Current, (int)paramtrs[1].Current, false);
+                    client.GetGainersLosers((String)parameters[0].Current, (int)parameters[1].Current, false);
                     break;
                 case FUN_GETHISTORYGREEKS:
                     // Seven positional values in the builder's order: two strings, a Boolean, an
                     // Int32, two nullable dates and a string.
-                    client.GetHistoryGreeks((String)paramtrs[0].Current, (String)paramtrs[1].Current,
-                        (Int32)paramtrs[3].Current, (DateTime?)paramtrs[4].Current, (DateTime?)paramtrs[5].Current, (string)paramtrs[6].Current, (Boolean)paramtrs[2].Current);
+                    client.GetHistoryGreeks((String)parameters[0].Current, (String)parameters[1].Current,
+                        (Int32)parameters[3].Current, (DateTime?)parameters[4].Current, (DateTime?)parameters[5].Current, (string)parameters[6].Current, (Boolean)parameters[2].Current);
                     break;
 
             }
@@ -248,15 +243,15 @@ namespace NimbleStreamWinFormExample.FuncObjects
             _functions.Add(FunConnectAsync());
             _functions.Add(FunDisconnect());
             _functions.Add(FunAuthenticate());
-            _functions.Add(FunSubscriberealtime());
+            _functions.Add(FunSubscribeRealtime());
             _functions.Add(FunSubscribeSnapshot());
-            _functions.Add(FunGetexchanges());
-            _functions.Add(FunGethistory());
-            _functions.Add(FunGetinstruments());
-            _functions.Add(FunGetlastquote());
+            _functions.Add(FunGetExchanges());
+            _functions.Add(FunGetHistory());
+            _functions.Add(FunGetInstruments());
+            _functions.Add(FunGetLastQuote());
             _functions.Add(FunGetLastQuoteShort());
-            _functions.Add(FunGetlastquotearray());
-            _functions.Add(FunGetlimitation());
+            _functions.Add(FunGetLastQuoteArray());
+            _functions.Add(FunGetLimitation());
             _functions.Add(FunGetServerInfo());
             _functions.Add(FunGetLastQuoteOptionChain());
             _functions.Add(FunGetLastQuoteShortWithClose());
@@ -293,7 +288,7 @@ namespace NimbleStreamWinFormExample.FuncObjects
             // The default window is the last day: from is now minus one day, and to is now.
             var d = DateTime.Now;
             d = d.AddDays(-1);
-            // Month-first format, as in FunGethistory and as ctlParameter parses it, so day 5 of
+            // Month-first format, as in FunGetHistory and as ctlParameter parses it, so day 5 of
             // month 3 at 14:05:00 renders as "03-05-yyyy 14:05:00".
             tf = d.ToString("MM-dd-yyyy HH:mm:ss", CultureInfo.InvariantCulture);
             d = DateTime.Now;
@@ -1233,7 +1228,7 @@ namespace NimbleStreamWinFormExample.FuncObjects
         }
 
         /// <summary>
-        /// Has no parameters, so ApplyFunction reads nothing from paramtrs for it.
+        /// Has no parameters, so ApplyFunction reads nothing from parameters for it.
         /// </summary>
         private ApiFunction FunDisconnect()
         {
@@ -1280,9 +1275,9 @@ namespace NimbleStreamWinFormExample.FuncObjects
         }
 
         /// <summary>
-        /// Has no parameters, so paramtrs may be empty for this function.
+        /// Has no parameters, so parameters may be empty for this function.
         /// </summary>
-        private ApiFunction FunGetexchanges()
+        private ApiFunction FunGetExchanges()
         {
             var res = new ApiFunction
             {
@@ -1298,7 +1293,7 @@ namespace NimbleStreamWinFormExample.FuncObjects
         /// <summary>
         /// Describes GetHistory. The date defaults are computed when the list is built.
         /// </summary>
-        private ApiFunction FunGethistory()
+        private ApiFunction FunGetHistory()
         {
             string tf, tt;
             // The default window is the last ten days: from is now minus ten days, and to is now.
@@ -1400,7 +1395,7 @@ namespace NimbleStreamWinFormExample.FuncObjects
         /// <summary>
         /// Describes GetInstruments. Only the exchange is taken from the form.
         /// </summary>
-        private ApiFunction FunGetinstruments()
+        private ApiFunction FunGetInstruments()
         {
             var res = new ApiFunction
             {
@@ -1431,7 +1426,7 @@ namespace NimbleStreamWinFormExample.FuncObjects
         /// Describes GetLastQuote, with exchange, identifier and short-format flag at indices 0 to
         /// 2.
         /// </summary>
-        private ApiFunction FunGetlastquote()
+        private ApiFunction FunGetLastQuote()
         {
             var res = new ApiFunction
             {
@@ -1569,7 +1564,7 @@ namespace NimbleStreamWinFormExample.FuncObjects
         /// Describes GetLastQuoteArray. Identifiers are entered comma-separated and split in
         /// ApplyFunction.
         /// </summary>
-        private ApiFunction FunGetlastquotearray()
+        private ApiFunction FunGetLastQuoteArray()
         {
             var res = new ApiFunction
             {
@@ -1700,7 +1695,7 @@ namespace NimbleStreamWinFormExample.FuncObjects
         /// <summary>
         /// Describes GetLimitation, with a single Boolean at index 0.
         /// </summary>
-        private ApiFunction FunGetlimitation()
+        private ApiFunction FunGetLimitation()
         {
             var res = new ApiFunction
             {
@@ -1731,7 +1726,7 @@ namespace NimbleStreamWinFormExample.FuncObjects
         /// Describes SubscribeRealtime. Setting unsubscribe to true, with the same exchange and
         /// identifier, stops an earlier subscription.
         /// </summary>
-        private ApiFunction FunSubscriberealtime()
+        private ApiFunction FunSubscribeRealtime()
         {
             var res = new ApiFunction
             {
@@ -1775,7 +1770,7 @@ namespace NimbleStreamWinFormExample.FuncObjects
         }
 
         /// <summary>
-        /// Has no parameters, so ApplyFunction calls GetServerInfo without reading paramtrs.
+        /// Has no parameters, so ApplyFunction calls GetServerInfo without reading parameters.
         /// </summary>
         private ApiFunction FunGetServerInfo()
         {
