@@ -183,12 +183,12 @@ namespace Forms_Nimble
 
             var nullNamespaceId = $"{Greeks}_{token}";
 
-            var existingSnapshotSubscription = _tvSubscriptions.Nodes.Find(nullNamespaceId, false)
+            var existingGreeksSubscription = _tvSubscriptions.Nodes.Find(nullNamespaceId, false)
                                                .FirstOrDefault() ??
                                                _tvSubscriptions.Nodes.Add(nullNamespaceId, nullNamespaceId);
 
-            existingSnapshotSubscription.Checked = true;
-            existingSnapshotSubscription.Tag = namespaceSubscription;
+            existingGreeksSubscription.Checked = true;
+            existingGreeksSubscription.Tag = namespaceSubscription;
 
             ClearEmptyParents();
         }
@@ -251,15 +251,15 @@ namespace Forms_Nimble
 
             var nullNamespaceId = $"{Greeks}_{token}";
 
-            var existingRealtimeSubscription = _tvSubscriptions.Nodes.Find(nullNamespaceId, true)
+            var existingGreeksSubscription = _tvSubscriptions.Nodes.Find(nullNamespaceId, true)
                                                .FirstOrDefault();
 
-            if (existingRealtimeSubscription == null)
+            if (existingGreeksSubscription == null)
             {
                 return;
             }
 
-            _tvSubscriptions.Nodes.Remove(existingRealtimeSubscription);
+            _tvSubscriptions.Nodes.Remove(existingGreeksSubscription);
             ClearEmptyParents();
         }
 
